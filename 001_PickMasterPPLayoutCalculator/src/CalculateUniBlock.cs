@@ -66,7 +66,7 @@ namespace PickMasterPP.LayoutCalculator
                 if (Shape.Item.ItemType == eItemType.LPG)
                 AddBlockPosition(Layout, uniBlock, PalletSize.u / 2, PalletSize.v / 2 - 2 * Shape.Item.Size.x);
                 else
-                AddBlockPosition(Layout, uniBlock, (PalletSize.v - ItemSize.v) / 2, (PalletSize.u - ItemSize.u) / 2);
+                AddBlockPosition(Layout, uniBlock, (PalletSize.u - ItemSize.v) / 2, (PalletSize.v - ItemSize.u) / 2);
                 LayoutDict.Add("VerticalX1Y1", Layout);
                 return LayoutDict;
             }

@@ -1,0 +1,2 @@
+// WinForms tests run in parallel crash Mono in fontconfig.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
