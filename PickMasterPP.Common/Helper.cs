@@ -3,6 +3,7 @@ namespace PickMasterPP.Common
     using System;
     using System.Diagnostics;
     using System.Windows.Forms;
+    using ABB.Robotics.RobotStudio;
 
     /// <summary>
     /// Small shared helpers: the wait cursor, angle conversions, value comparison and logging.
@@ -40,6 +41,12 @@ namespace PickMasterPP.Common
         public static void OutputLogDebug(string message)
         {
             Debug.WriteLine(message);
+        }
+
+        /// <summary>Writes the message to the simulation host's log.</summary>
+        public static void OutputLog(string message, LogMessageSeverity severity)
+        {
+            Logger.AddMessage(new LogMessage(message, "PickMaster", severity));
         }
     }
 }

@@ -129,7 +129,7 @@ namespace PickMasterSimulation.Modeling
                     }
                     else
                     {
-                        var curWABounds = PMWorkAreaGroupIndexed.GetBounds(curWA);
+                        var curWABounds = PMIndexedWorkAreaGroup.GetBounds(curWA);
                         // Bounds are halved to half-extents, and the reference point is moved by
                         // the negative half-extents in x and y only, so z is measured from the
                         // work area origin.

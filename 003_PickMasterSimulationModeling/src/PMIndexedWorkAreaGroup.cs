@@ -29,6 +29,14 @@ namespace PickMasterSimulation.Modeling
 				scWorkAreaGroup, PMIndexedWorkArea.TypeName).Where(m => m.Parent == scWorkAreaGroup).ToArray();
 		}
 
+		/// <summary>
+		/// Full extents of an indexed work area in metres.
+		/// </summary>
+		public static Vector3 GetBounds(SmartComponent scWorkArea)
+		{
+			return (Vector3)scWorkArea.Properties["Bounds"].Value;
+		}
+
 		#endregion
 
 		#endregion

@@ -150,13 +150,13 @@ namespace PickMasterSimulation.Modeling
 
         /// <summary>
         /// Records the conveyor that owns the work area (its parent), not the work area itself; a
-        /// duplicate is ignored, and an Undefined type logs an error and leaves both lists
+        /// duplicate is ignored, and an Invalid type logs an error and leaves both lists
         /// unchanged.
         /// </summary>
         internal static void AddWorkAreaConveyorToStateCache(SmartComponent scTool, SmartComponent scWorkArea)
         {
             PMWorkAreaBase.WorkAreaType workAreaType = PMWorkAreaBase.GetWorkAreaType(scWorkArea);
-            if (workAreaType == PMWorkAreaBase.WorkAreaType.Undefined)
+            if (workAreaType == PMWorkAreaBase.WorkAreaType.Invalid)
             {
                 ComponentHelper.LogError("The type for workarea '{0}' is invalid", scWorkArea.DisplayName);
                 return;
@@ -183,7 +183,7 @@ namespace PickMasterSimulation.Modeling
         internal static void AddWorkAreaIndexedToStateCache(SmartComponent scTool, SmartComponent scWorkArea)
         {
             PMWorkAreaBase.WorkAreaType workAreaType = PMWorkAreaBase.GetWorkAreaType(scWorkArea);
-            if (workAreaType == PMWorkAreaBase.WorkAreaType.Undefined)
+            if (workAreaType == PMWorkAreaBase.WorkAreaType.Invalid)
             {
                 ComponentHelper.LogError("The type for workarea '{0}' is invalid", scWorkArea.DisplayName);
                 return;
