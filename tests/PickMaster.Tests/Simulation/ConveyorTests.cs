@@ -51,5 +51,69 @@ namespace PickMaster.Tests.Simulation
             Assert.Equal(0.0, Get(conveyor, "CurrentSpeed"));
             Assert.Equal(1, Signal(conveyor, "CnvNullSpeed"));
         }
+
+        [Fact]
+        public void NamedSpeedSignalSetsTheSpeedAndALowerSpeedIsReachedByDecelerating()
+        {
+            // No work area to wait for: the belt starts at once.
+            var conveyor = Add(Station, "PMConveyor");
+            Set(conveyor, "SpeedSignal", "aoCnvSpeed");
+            Set(conveyor, "Acc", 1000.0);
+            Set(conveyor, "Dec", 1.0);
+            Simulator.Start(Station);
+            Signal(conveyor, "CnvStartStopIn", 1);
+            Signal(conveyor, "CnvSpeed", 0.3);
+            Simulator.Step(10);
+            Assert.Equal(0.3, (double)Get(conveyor, "CurrentSpeed"), Digits);
+
+            Signal(conveyor, "CnvSpeed", 0.25);
+            Simulator.Step(30);
+            Assert.Equal(0.27, (double)Get(conveyor, "CurrentSpeed"), Digits);
+            Simulator.Step(30);
+            Assert.Equal(0.25, (double)Get(conveyor, "CurrentSpeed"), Digits);
+            Assert.Equal(0, Signal(conveyor, "CnvNullSpeed"));
+        }
+
+        [Fact]
+        public void OnlyDirectWorkAreasHoldTheBeltAndGetItsPosition()
+        {
+            var conveyor = Add(Station, "PMConveyor");
+            var group = new GraphicComponentGroup();
+            conveyor.GraphicComponents.Add(group);
+            var nested = Add(group, "PMConveyorWorkArea");
+            Set(nested, "QueueIdleSignal", "doQueueIdle");
+            Set(conveyor, "Acc", 1000.0);
+            Simulator.Start(Station);
+            Signal(conveyor, "CnvStartStopIn", 1);
+
+            Steps(2, 100);
+            Assert.Equal(0.02, (double)Get(conveyor, "Position"), Digits);
+            Assert.Equal(0.0, Signal(nested, "PositionOut"));
+        }
+
+        [Fact]
+        public void ZeroOnTheEncoderInputsOnlyPassesTheStrobeAndARestartCountsFromZero()
+        {
+            var conveyor = Add(Station, "PMConveyor");
+            var area = Add(conveyor, "PMConveyorWorkArea");
+            Set(conveyor, "Acc", 1000.0);
+            Simulator.Start(Station);
+            Signal(conveyor, "CnvStartStopIn", 1);
+            Steps(3, 100);
+            Signal(area, "SyncCnvIn", 1);
+            Signal(area, "Cnt1ToEncIn", 200);
+
+            Signal(area, "SyncCnvIn", 0);
+            Signal(area, "Cnt1ToEncIn", 0);
+            Assert.Equal(0, Signal(area, "NewObjStrobeOut"));
+            Assert.Equal(400, Signal(area, "Cnt1FromEncOut"));
+            Assert.Equal(0.02, (double)Signal(area, "PositionOut"), Digits);
+
+            Simulator.Stop();
+            Simulator.Start(Station);
+            Simulator.Step(100);
+            Assert.Equal(0.0, Get(conveyor, "Position"));
+            Assert.Equal(0.0, Signal(area, "PositionOut"));
+        }
     }
 }
