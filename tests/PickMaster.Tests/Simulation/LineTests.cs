@@ -46,7 +46,7 @@ namespace PickMaster.Tests.Simulation
         }
 
         [Fact]
-        public void JobGeneratorsAreItsDirectChildrenWhileConfigurationsAreFoundAtAnyDepth()
+        public void JobConfigurationsAreFoundAtAnyDepth()
         {
             var job = Add(Station, "PMJob");
             Add(job, "PMItemGenerator", "direct");
