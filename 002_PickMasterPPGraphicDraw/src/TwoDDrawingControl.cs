@@ -280,6 +280,9 @@ namespace PickMasterPP.GraphicDraw {
 			// shape into this list.
 			m_currentSelectShapeCopy.Clear();
 			SelectItem(transformedPoint);
+			// A left press on no shape starts the rubber band at the press point.
+			IsScopeSelcet = e.Button == MouseButtons.Left && !m_allShapes.Exists(s => s.PointInShape(m_mouseDownPointTransformed.X, m_mouseDownPointTransformed.Y));
+			ScopeMousePoint = m_mouseDownPointTransformed;
 		}
 
 		private void TwoDDrawingControl_MouseMove(object sender, MouseEventArgs e) {
