@@ -1115,6 +1115,7 @@ namespace PickMasterPP.GraphicDraw {
 			PointF CenterOfShapes = CenterOfSelectShapes(m_allShapes);
 			for (int i = 0; i < m_allShapes.Count; i++) {
 				m_allShapes[i].Rotate(90, CenterOfShapes.X, CenterOfShapes.Y);
+				m_allShapes[i].RotAngle += 90;
 			}
 			this.Invalidate();
 
