@@ -284,14 +284,15 @@ namespace PickMasterPP.GraphicDraw
         public override BaseShape Clone()
         {
             base.Clone();
-            // Built with zero size, then the cloned circle replaces it; order, item, acceptance
-            // and pattern base are copied.
+            // Built with zero size, then the cloned circle replaces it; order, item, acceptance,
+            // angle, height and pattern base are copied.
             Cylinder pBox = new Cylinder(
                 Item,
                 0, 0, 0, 0, Order
                 )
             {
                 Accepted = Accepted,
+                RotAngle = RotAngle, PosZ = PosZ,
                 m_currentCirc = m_currentCirc.Clone(),
                 PatternBase = PatternBase
             };

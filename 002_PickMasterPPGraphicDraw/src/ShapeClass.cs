@@ -795,6 +795,7 @@ namespace PickMasterPP.GraphicDraw
             ContainerBox pItem = new ContainerBox(this.Pattern, this.Order)
             {
                 Accepted = this.Accepted,
+                RotAngle = this.RotAngle, PosZ = this.PosZ,
                 CurrentRect = this.CurrentRect.Clone(),
                 PatternBase = this.PatternBase,
                 Item = this.Item,
@@ -1063,6 +1064,7 @@ namespace PickMasterPP.GraphicDraw
             Box pItem = new Box(this.Item, this.Order)
             {
                 Accepted = this.Accepted,
+                RotAngle = this.RotAngle, PosZ = this.PosZ,
                 m_currentRect = this.m_currentRect.Clone(),
                 PatternBase = this.PatternBase
             };
