@@ -1078,13 +1078,14 @@ namespace PickMasterPP.GraphicDraw {
 						xoffset = targetBaseShape.CenterPoint.X - targetBPS[i].CenterPoint.X;
 						break;
 					case AlignType.Top:
-						yoffset = targetBaseShape.Top - targetBPS[i].Top;
+						// Shapes hold screen coordinates (y down), so the top edge on screen is Bottom.
+						yoffset = targetBaseShape.Bottom - targetBPS[i].Bottom;
 						break;
 					case AlignType.Middle:
 						yoffset = targetBaseShape.CenterPoint.Y - targetBPS[i].CenterPoint.Y;
 						break;
 					case AlignType.Bottom:
-						yoffset = targetBaseShape.Bottom - targetBPS[i].Bottom;
+						yoffset = targetBaseShape.Top - targetBPS[i].Top;
 						break;
 					default:
 						break;
