@@ -274,6 +274,8 @@ namespace PickMasterPP.GraphicDraw {
 			// transform captured in the last paint.
 			convertMatrix.Invert();
 			convertMatrix.TransformPoints(transformedPoint);
+			// Inverted back, so that an event before the next paint maps the same way.
+			convertMatrix.Invert();
 			m_mouseDownPointTransformed = transformedPoint[0];
 
 			// Drag copies are rebuilt from scratch on every press. SelectItem clones each selected
@@ -312,6 +314,7 @@ namespace PickMasterPP.GraphicDraw {
 				PointF[] transformedPoint = { currentMousePoint };
 				convertMatrix.Invert();
 				convertMatrix.TransformPoints(transformedPoint);
+				convertMatrix.Invert();
 				scopeMousePoint = transformedPoint[0];
 
 				// Movements within 3 px of the press point do not change the rubber-band

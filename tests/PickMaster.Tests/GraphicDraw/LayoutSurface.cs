@@ -81,10 +81,16 @@ namespace PickMaster.Tests.GraphicDraw
             return bitmap;
         }
 
-        /// <summary>Each event comes after a paint, as on screen: a paint sets the pixel mapping.</summary>
+        /// <summary>Whether each mouse event comes after a paint, as on a fast screen.</summary>
+        public bool PaintFirst { get; set; } = true;
+
+        /// <summary>A paint sets the mapping from pixels to the layout.</summary>
         void Send(Action<MouseEventArgs> handler, Point p)
         {
-            Render().Dispose();
+            if (PaintFirst)
+            {
+                Render().Dispose();
+            }
             handler(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
         }
 

@@ -403,6 +403,19 @@ namespace PickMaster.Tests.GraphicDraw
         }
 
         [Fact]
+        public void MouseEventsMapAlikeWhenNoPaintComesBetween()
+        {
+            var c = new LayoutSurface();
+            c.Render().Dispose();
+            c.PaintFirst = false;
+            c.Drag(new Point(100, 520), new Point(560, 880));
+            Assert.Equal(2, c.SelectCount);
+            c.ClickAt(0.2, 0.15);
+            c.ClickAt(0.45, 0.2);
+            Assert.Equal(2, c.GetSelectedOrder());
+        }
+
+        [Fact]
         public void ReadOnlyIgnoresTheMouseAndTheContextMenuEnablesWhatTheSelectionAllows()
         {
             var c = new LayoutSurface { ReadOnly = true };
