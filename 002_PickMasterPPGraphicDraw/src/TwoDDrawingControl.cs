@@ -274,12 +274,17 @@ namespace PickMasterPP.GraphicDraw {
 			// transform captured in the last paint.
 			convertMatrix.Invert();
 			convertMatrix.TransformPoints(transformedPoint);
+			// Inverted back, so that an event before the next paint maps the same way.
+			convertMatrix.Invert();
 			m_mouseDownPointTransformed = transformedPoint[0];
 
 			// Drag copies are rebuilt from scratch on every press. SelectItem clones each selected
 			// shape into this list.
 			m_currentSelectShapeCopy.Clear();
 			SelectItem(transformedPoint);
+			// A left press on no shape starts the rubber band at the press point.
+			IsScopeSelcet = e.Button == MouseButtons.Left && !m_allShapes.Exists(s => s.PointInShape(m_mouseDownPointTransformed.X, m_mouseDownPointTransformed.Y));
+			ScopeMousePoint = m_mouseDownPointTransformed;
 		}
 
 		private void TwoDDrawingControl_MouseMove(object sender, MouseEventArgs e) {
@@ -309,6 +314,7 @@ namespace PickMasterPP.GraphicDraw {
 				PointF[] transformedPoint = { currentMousePoint };
 				convertMatrix.Invert();
 				convertMatrix.TransformPoints(transformedPoint);
+				convertMatrix.Invert();
 				scopeMousePoint = transformedPoint[0];
 
 				// Movements within 3 px of the press point do not change the rubber-band
@@ -1075,13 +1081,14 @@ namespace PickMasterPP.GraphicDraw {
 						xoffset = targetBaseShape.CenterPoint.X - targetBPS[i].CenterPoint.X;
 						break;
 					case AlignType.Top:
-						yoffset = targetBaseShape.Top - targetBPS[i].Top;
+						// Shapes hold screen coordinates (y down), so the top edge on screen is Bottom.
+						yoffset = targetBaseShape.Bottom - targetBPS[i].Bottom;
 						break;
 					case AlignType.Middle:
 						yoffset = targetBaseShape.CenterPoint.Y - targetBPS[i].CenterPoint.Y;
 						break;
 					case AlignType.Bottom:
-						yoffset = targetBaseShape.Bottom - targetBPS[i].Bottom;
+						yoffset = targetBaseShape.Top - targetBPS[i].Top;
 						break;
 					default:
 						break;
@@ -1112,6 +1119,7 @@ namespace PickMasterPP.GraphicDraw {
 			PointF CenterOfShapes = CenterOfSelectShapes(m_allShapes);
 			for (int i = 0; i < m_allShapes.Count; i++) {
 				m_allShapes[i].Rotate(90, CenterOfShapes.X, CenterOfShapes.Y);
+				m_allShapes[i].RotAngle += 90;
 			}
 			this.Invalidate();
 
