@@ -62,76 +62,63 @@ namespace ABB.Robotics.RobotStudio.Stations
         IOConnectionCollection Connections { get; }
     }
 
-    public class PropertyBindingCollection : IEnumerable<PropertyBinding>
+    public class PropertyBindingCollection : LinkCollection<PropertyBinding>
     {
-        private readonly ProjectObject owner;
-        private readonly List<PropertyBinding> items = new List<PropertyBinding>();
-
         internal PropertyBindingCollection(ProjectObject owner)
+            : base(owner, b => new object[] { b.SourceObject, b.SourceProperty, b.TargetObject, b.TargetProperty },
+                   (b, parent) => b.Parent = parent, b => ((SmartComponent)b.SourceObject).OutgoingBindings)
         {
-            this.owner = owner;
-        }
-
-        /// <summary>Adds the binding; one between the same ends already present throws ArgumentException.</summary>
-        public void Add(PropertyBinding binding)
-        {
-            if (items.Any(b => b.SourceObject == binding.SourceObject && b.SourceProperty == binding.SourceProperty
-                               && b.TargetObject == binding.TargetObject && b.TargetProperty == binding.TargetProperty))
-                throw new ArgumentException("The binding exists already");
-            items.Add(binding);
-            binding.Parent = owner;
-            ((SmartComponent)binding.SourceObject).OutgoingBindings.Add(binding);
-        }
-
-        public void Remove(PropertyBinding binding)
-        {
-            if (!items.Remove(binding))
-                return;
-            binding.Parent = null;
-            ((SmartComponent)binding.SourceObject).OutgoingBindings.Remove(binding);
-        }
-
-        public IEnumerator<PropertyBinding> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
-    public class IOConnectionCollection : IEnumerable<IOConnection>
+    public class IOConnectionCollection : LinkCollection<IOConnection>
+    {
+        internal IOConnectionCollection(ProjectObject owner)
+            : base(owner, c => new object[] { c.SourceObject, c.SourceSignal, c.TargetObject, c.TargetSignal },
+                   (c, parent) => c.Parent = parent, c => ((SmartComponent)c.SourceObject).OutgoingConnections)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The bindings or connections that one object owns; each is also listed at its source
+    /// component, which passes values along it.
+    /// </summary>
+    public class LinkCollection<T> : IEnumerable<T>
     {
         private readonly ProjectObject owner;
-        private readonly List<IOConnection> items = new List<IOConnection>();
+        private readonly Func<T, object[]> ends;
+        private readonly Action<T, ProjectObject> setParent;
+        private readonly Func<T, List<T>> outgoing;
+        private readonly List<T> items = new List<T>();
 
-        internal IOConnectionCollection(ProjectObject owner)
+        internal LinkCollection(ProjectObject owner, Func<T, object[]> ends, Action<T, ProjectObject> setParent, Func<T, List<T>> outgoing)
         {
             this.owner = owner;
+            this.ends = ends;
+            this.setParent = setParent;
+            this.outgoing = outgoing;
         }
 
-        /// <summary>Adds the connection; one between the same ends already present throws ArgumentException.</summary>
-        public void Add(IOConnection connection)
+        /// <summary>Adds the link; one between the same ends already present throws ArgumentException.</summary>
+        public void Add(T link)
         {
-            if (items.Any(c => c.SourceObject == connection.SourceObject && c.SourceSignal == connection.SourceSignal
-                               && c.TargetObject == connection.TargetObject && c.TargetSignal == connection.TargetSignal))
-                throw new ArgumentException("The connection exists already");
-            items.Add(connection);
-            connection.Parent = owner;
-            ((SmartComponent)connection.SourceObject).OutgoingConnections.Add(connection);
+            if (items.Any(i => ends(i).SequenceEqual(ends(link))))
+                throw new ArgumentException("A link between the same ends exists already");
+            items.Add(link);
+            setParent(link, owner);
+            outgoing(link).Add(link);
         }
 
-        public void Remove(IOConnection connection)
+        public void Remove(T link)
         {
-            if (!items.Remove(connection))
+            if (!items.Remove(link))
                 return;
-            connection.Parent = null;
-            ((SmartComponent)connection.SourceObject).OutgoingConnections.Remove(connection);
+            setParent(link, null);
+            outgoing(link).Remove(link);
         }
 
-        public IEnumerator<IOConnection> GetEnumerator()
+        public IEnumerator<T> GetEnumerator()
         {
             return items.GetEnumerator();
         }
