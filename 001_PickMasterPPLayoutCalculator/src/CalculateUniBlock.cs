@@ -36,11 +36,10 @@ namespace PickMasterPP.LayoutCalculator
             LayoutDict = new Dictionary<string, ItemAreaCollection>();
             // in first round X Y swap did not considered, since X Y swap will be considered in Z rotate and H/W rotate
 
-            int maxFitX = (int)(borderSize.u / (Shape.Size.x + itemMargin.u) + itemMargin.u);
-            // The item margin is added after the division, so the fit count can round up by one
-            // when the margin is 1 or more. The loops below then also produce grids wider than the
-            // border.
-            int maxFitY = (int)(borderSize.v / (Shape.Size.y + itemMargin.v) + itemMargin.v);
+            int maxFitX = (int)((borderSize.u + itemMargin.u) / (Shape.Size.x + itemMargin.u) + ToleraseForBlock);
+            // n items with n - 1 margins fit when n <= (border + margin) / (size + margin); the
+            // tolerance lets an exact fit survive floating-point error.
+            int maxFitY = (int)((borderSize.v + itemMargin.v) / (Shape.Size.y + itemMargin.v) + ToleraseForBlock);
 
             // if item larger than boarder, then automatically fits one item in center, continue next rotation
             if (maxFitX == 0 || maxFitY == 0)
@@ -52,7 +51,7 @@ namespace PickMasterPP.LayoutCalculator
                 uniBlock.nrOfBlocksInY = 1;
                 Layout = new ItemAreaCollection();
                 // LPG items are placed from the pallet centre instead of being offset by half
-                // their size; the vertical variant also shifts down by twice Shape.Item.Size.x.
+                // their size, in both orientations.
                 if (Shape.Item.ItemType == eItemType.LPG)
                 AddBlockPosition(Layout, uniBlock, PalletSize.u / 2, PalletSize.v / 2);
                 else
@@ -64,7 +63,7 @@ namespace PickMasterPP.LayoutCalculator
                 uniBlock.alignment = BoxAlignment.Y;
                 Layout = new ItemAreaCollection();
                 if (Shape.Item.ItemType == eItemType.LPG)
-                AddBlockPosition(Layout, uniBlock, PalletSize.u / 2, PalletSize.v / 2 - 2 * Shape.Item.Size.x);
+                AddBlockPosition(Layout, uniBlock, PalletSize.u / 2, PalletSize.v / 2);
                 else
                 AddBlockPosition(Layout, uniBlock, (PalletSize.u - ItemSize.v) / 2, (PalletSize.v - ItemSize.u) / 2);
                 LayoutDict.Add("VerticalX1Y1", Layout);
@@ -100,10 +99,10 @@ namespace PickMasterPP.LayoutCalculator
 
             #region Vertical layout, along the Y, layout with X X Y, Y, X
             // generate possible layout combination           
-            maxFitX = (int)(borderSize.u / (Shape.Size.y + itemMargin.v) + itemMargin.v);
+            maxFitX = (int)((borderSize.u + itemMargin.v) / (Shape.Size.y + itemMargin.v) + ToleraseForBlock);
             // In the vertical pass the item is rotated, so its y size and v margin run along the
             // pallet's u axis.
-            maxFitY = (int)(borderSize.v / (Shape.Size.x + itemMargin.u) + itemMargin.u);
+            maxFitY = (int)((borderSize.v + itemMargin.u) / (Shape.Size.x + itemMargin.u) + ToleraseForBlock);
             for (int i = 1; i <= maxFitX; i++)
             {
                 for (int j = 1; j <= maxFitY; j++)
@@ -118,7 +117,7 @@ namespace PickMasterPP.LayoutCalculator
 
                     // LPG container item correction
                     if (Shape.Item.ItemType == eItemType.LPG)
-                    AddBlockPosition(Layout, uniBlock, offX + Shape.Item.Size.x, offY - Shape.Item.Size.x);
+                    AddBlockPosition(Layout, uniBlock, offX + Shape.Item.Size.x, offY + Shape.Item.Size.x);
                     else
                     AddBlockPosition(Layout, uniBlock, offX, offY);
                     // A "Vertical" key can share its counts with an "Aligned" key; the prefix

@@ -92,6 +92,40 @@ namespace PickMaster.Tests.LayoutCalculator
             Assert.Equal(12, grid.Count);
             AssertPoint(0.125, 0.125, grid[0].P0);
             AssertPoint(0.875, 0.625, grid[11].P0);
+
+            // A circle turned is the same circle: the turned grid has the same centres.
+            var turned = layouts["VerticalX4Y3"];
+            for (int k = 0; k < grid.Count; k++)
+                AssertPoint(grid[k].P0.x, grid[k].P0.y, turned[k].P0);
+
+            // One LPG item larger than the pallet sits at the pallet centre in both orientations.
+            var large = Shape(eItemType.LPG, 0.5, 0.5);
+            large.Size = new Vector3(1.0, 1.0, 0.2);
+            layouts = new LayoutCalculateFactory().GetAllLayout(large, new Vector2(0.8, 0.6), new Vector2(0, 0), new Vector2(0, 0));
+            AssertPoint(0.4, 0.3, layouts["AlignedX1Y1"][0].P0);
+            AssertPoint(0.4, 0.3, layouts["VerticalX1Y1"][0].P0);
+        }
+
+        static int Largest(double size, double pallet, double itemMargin)
+        {
+            var layouts = new LayoutCalculateFactory().GetAllLayout(Shape(eItemType.Box, size, size),
+                new Vector2(pallet, pallet), new Vector2(0, 0), new Vector2(itemMargin, itemMargin));
+            return layouts.Values.Max(l => l.Count);
+        }
+
+        [Fact]
+        public void GetAllLayoutFitsExactlyAsManyItemsAsTheBorderHolds()
+        {
+            // 1.2 / 0.2 is just under 6 in floating point; six still fit.
+            var layouts = new LayoutCalculateFactory().GetAllLayout(Shape(eItemType.Box, 0.2, 0.2),
+                new Vector2(1.2, 0.8), new Vector2(0, 0), new Vector2(0, 0));
+            Assert.Equal(24, layouts["AlignedX6Y4"].Count);
+            Assert.Equal(24, layouts.Values.Max(l => l.Count));
+
+            // Five items and four margins: 5 x 0.15 + 4 x 0.05 = 0.95.
+            Assert.Equal(25, Largest(0.15, 0.95, 0.05));
+            // A fourth 0.3 item with three margins of 0.01 would be wider than 1.0.
+            Assert.Equal(9, Largest(0.3, 1.0, 0.01));
         }
 
         [Fact]
