@@ -71,9 +71,12 @@ namespace PickMasterSimulation.Modeling
 				double currentPos = (double)changedProperty.Value;
 				double lastPos = (double)scPositionSource.StateCache["LastConveyorPosition"];
 
-				// Reset last position if it has not been set yet
+				// The first reading after the conveyor's -1 sentinel is the baseline; it triggers nothing
 				if (lastPos < 0.0)
+				{
 					scPositionSource.StateCache["LastConveyorPosition"] = currentPos;
+					return;
+				}
 
 				// Check that the conveyor has moved past the trigger distance
 				if ((currentPos - lastPos) < GetTriggerDistance(scPositionSource))

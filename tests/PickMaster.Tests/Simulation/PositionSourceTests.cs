@@ -8,11 +8,12 @@ namespace PickMaster.Tests.Simulation
     public class PositionSourceTests : Cell
     {
         /// <summary>A running belt at 1 m/s, its Position bound to the source's ConveyorPosition.</summary>
-        SmartComponent SourceOnBelt(string definition)
+        SmartComponent SourceOnBelt(string definition, bool afterConveyor = false)
         {
             var line = Add(Station, "PMLine");
+            var conveyor = afterConveyor ? Add(line, "PMConveyor") : null;
             var source = Add(line, definition);
-            var conveyor = Add(line, "PMConveyor");
+            conveyor = conveyor ?? Add(line, "PMConveyor");
             Set(conveyor, "Speed", 1.0);
             Set(conveyor, "Acc", 1000.0);
             line.Bindings.Add(new PropertyBinding(conveyor, "Position", source, "ConveyorPosition"));
@@ -22,10 +23,12 @@ namespace PickMaster.Tests.Simulation
             return source;
         }
 
-        [Fact]
-        public void StrobeRisesEachTriggerDistanceAndFallsFiftyMillisecondsLater()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // started after the conveyor, it reads the conveyor's -1 "not yet set" first
+        public void StrobeRisesEachTriggerDistanceAndFallsFiftyMillisecondsLater(bool afterConveyor)
         {
-            var source = SourceOnBelt("PMPredefined");
+            var source = SourceOnBelt("PMPredefined", afterConveyor);
             var changes = new List<string>();
             object last = 0;
             for (int i = 0; i < 27; i++)
