@@ -473,13 +473,11 @@ namespace PickMasterPP.GraphicDraw
         }
 
         /// <summary>
-        /// The new Circ already builds its points in its constructor; AddRange appends a second
-        /// copy, so the clone holds 72 points.
+        /// The new Circ already builds its 36 outline points in its constructor.
         /// </summary>
         public Circ Clone()
         {
             Circ c = new Circ(m_X, m_Y, m_Radius, m_Rot);
-            c.m_points.AddRange(m_points);
             c.m_radiuspoint = m_radiuspoint;
             c.UpdatePath();
             return c;

@@ -546,12 +546,11 @@ namespace PickMasterPP.GraphicDraw
             NewRect.m_p1 = this.m_p1;
             NewRect.m_p2 = this.m_p2;
             NewRect.m_p3 = this.m_p3;
-            // UpdatePath builds the outline, the facing lines and the corner mark from the copied
-            // corners. The facing is copied afterwards, so the facing marks follow the copied
-            // Facing only after the next GeneratePath.
+            // The facing is copied first, so UpdatePath builds the outline, the facing lines and
+            // the corner mark from the copied corners and Facing.
+            NewRect.ItemFacing = this.m_facing;
             NewRect.UpdatePath();
             NewRect.GenerateFacingLines();
-            NewRect.ItemFacing = this.m_facing;
             NewRect.IsDrawTriangle = true;
             return NewRect;
         }

@@ -354,7 +354,8 @@ namespace PickMasterPP.GraphicDraw {
 
 		/// <summary>
 		/// A press and release within 2 px counts as a click and discards the drag copies. Anything
-		/// larger writes the copies back to their source shapes and records one undo step.
+		/// larger with drag copies writes them back to their source shapes and records one undo
+		/// step; a right click or a rubber band has no copies and records nothing.
 		/// </summary>
 		private void TwoDDrawingControl_MouseUp(object sender, MouseEventArgs e) {
 			if (IsScopeSelcet == true) {
@@ -374,7 +375,7 @@ namespace PickMasterPP.GraphicDraw {
 			if (Math.Abs(m_mouseDownPoint.X - e.X) < 2 && Math.Abs(m_mouseDownPoint.Y - e.Y) < 2)  {
 				m_currentSelectShapeCopy.Clear();
 				m_mouseDownPoint = new PointF(0, 0);
-			} else {
+			} else if (m_currentSelectShapeCopy.Count > 0) {
 				ActionStruct actionStruct = new ActionStruct();
 				actionStruct.ActionName = "Distribute";
 				// The state is cloned before UpdateData so the undo entry holds the positions from
@@ -613,7 +614,7 @@ namespace PickMasterPP.GraphicDraw {
 		public int AccMove { get; set; }
 
 		/// <summary>
-		/// The snapshot list itself becomes the live shape list, with no further copy.
+		/// The live shape list gets clones of the snapshot, so later edits leave the history as it is.
 		/// </summary>
 		public void Undo() {
 			if (UndoList.Count > 0) {
@@ -621,7 +622,7 @@ namespace PickMasterPP.GraphicDraw {
 				RedoList.Push(action);
 				// Undo and redo notify listeners with zero coordinates, because the selection is
 				// not restored.
-				m_allShapes = action.BeforeActionShapes;
+				m_allShapes = action.BeforeActionShapes.Select(shape => shape.Clone()).ToList();
 				this.SelectedShapes().Clear();
 				this.Invalidate();
 				if (ItemCountChange != null) {
@@ -634,7 +635,7 @@ namespace PickMasterPP.GraphicDraw {
 			if (RedoList.Count > 0) {
 				ActionStruct action = RedoList.Pop();
 				UndoList.Push(action);
-				m_allShapes = action.AfterActionShapes;
+				m_allShapes = action.AfterActionShapes.Select(shape => shape.Clone()).ToList();
 				this.SelectedShapes().Clear();
 
 				if (ItemCountChange != null) {
@@ -953,13 +954,14 @@ namespace PickMasterPP.GraphicDraw {
 
 		/// <summary>
 		/// Paste re-adds each clipboard entry through Add, so pasted shapes land at the next
-		/// insertion offset, not at their copied positions. Each Add pushes its own undo step
-		/// before this method pushes the combined Paste step.
+		/// insertion offset, not at their copied positions. The undo steps that each Add pushes are
+		/// dropped, so the Paste step is the only one.
 		/// </summary>
 		public void Paste() {
 			ActionStruct action = new ActionStruct();
 			action.ActionName = "Paste";
 			action.BeforeActionShapes = this.CloneShapes();
+			int undoCount = UndoList.Count;
 			if (this.ClipBoardList.Count > 0) {
 				foreach (var shape in m_allShapes) {
 					shape.IsSelect = false;
@@ -975,6 +977,7 @@ namespace PickMasterPP.GraphicDraw {
 					}
 				}
 			}
+			while (UndoList.Count > undoCount) UndoList.Pop();
 			this.Invalidate();
 
 			float x = 0.0f, y = 0.0f, z = 0.0f;
@@ -1206,21 +1209,28 @@ namespace PickMasterPP.GraphicDraw {
 			this.PushUndoList(action);
 		}
 
-		/// <summary>
-		/// Mirroring records no undo step.
-		/// </summary>
 		public void MirrorX() {
+			ActionStruct action = new ActionStruct();
+			action.ActionName = "Mirror X";
+			action.BeforeActionShapes = this.CloneShapes();
 			for (int i = 0; i < m_allShapes.Count; i++) {
 				m_allShapes[i].MirrorX();
 			}
 			this.Invalidate();
+			action.AfterActionShapes = this.CloneShapes();
+			this.PushUndoList(action);
 		}
 
 		public void MirrorY() {
+			ActionStruct action = new ActionStruct();
+			action.ActionName = "Mirror Y";
+			action.BeforeActionShapes = this.CloneShapes();
 			for (int i = 0; i < m_allShapes.Count; i++) {
 				m_allShapes[i].MirrorY();
 			}
 			this.Invalidate();
+			action.AfterActionShapes = this.CloneShapes();
+			this.PushUndoList(action);
 		}
 
 		/// <summary>
@@ -1373,6 +1383,7 @@ namespace PickMasterPP.GraphicDraw {
 
 		private void PushUndoList(ActionStruct action) {
 			UndoList.Push(action);
+			RedoList.Clear();
 		}
 
 		//save the operation all Item data
@@ -1572,25 +1583,15 @@ namespace PickMasterPP.GraphicDraw {
 		/// </summary>
 		/// <returns></returns>
 		public int GetSelectedOrder() {
-			// Reading the order still pushes an undo entry whose before and after states are
-			// identical.
 			if (this.SelectCount != 1) return 0;
-
-			ActionStruct action = new ActionStruct();
-			action.ActionName = "Get Selected Order";
-			action.BeforeActionShapes = this.CloneShapes();
 
 			List<BaseShape> s = this.SelectedShapes();
 			for (int i = 0; i < s.Count; i++) {
 				if (s[i].IsSelect) {
-					action.AfterActionShapes = this.CloneShapes();
-					this.PushUndoList(action);
 					return s[i].Order;
 				}
 			}
 
-			action.AfterActionShapes = this.CloneShapes();
-			this.PushUndoList(action);
 			return 0;
 		}
 
@@ -1643,21 +1644,13 @@ namespace PickMasterPP.GraphicDraw {
 		public bool GetSelectedAccepted() {
 			if (this.SelectCount != 1) return true;
 
-			ActionStruct action = new ActionStruct();
-			action.ActionName = "Get Selected Accepted";
-			action.BeforeActionShapes = this.CloneShapes();
-
 			List<BaseShape> s = this.SelectedShapes();
 			for (int i = 0; i < s.Count; i++) {
 				if (s[i].IsSelect) {
-					action.AfterActionShapes = this.CloneShapes();
-					this.PushUndoList(action);
 					return s[i].Accepted;
 				}
 			}
 
-			action.AfterActionShapes = this.CloneShapes();
-			this.PushUndoList(action);
 			return true;
 		}
 
@@ -1692,21 +1685,13 @@ namespace PickMasterPP.GraphicDraw {
 		public float GetSelectedItemRotation() {
 			if (this.SelectCount == 0) return 0;
 
-			ActionStruct action = new ActionStruct();
-			action.ActionName = "Get Selected Item Rotation";
-			action.BeforeActionShapes = this.CloneShapes();
-
 			List<BaseShape> s = this.SelectedShapes();
 			for (int i = 0; i < s.Count; i++) {
 				if (s[i].IsSelect) {
-					action.AfterActionShapes = this.CloneShapes();
-					this.PushUndoList(action);
 					return s[i].RotAngle;
 				}
 			}
 
-			action.AfterActionShapes = this.CloneShapes();
-			this.PushUndoList(action);
 			return 0;
 		}
 

@@ -111,6 +111,13 @@ namespace PickMaster.Tests.GraphicDraw
             Send(OnMouseUp, p);
         }
 
+        /// <summary>A right press returns early, as for the context menu; the release still comes.</summary>
+        public void RightClick(Point p)
+        {
+            OnMouseDown(new MouseEventArgs(MouseButtons.Right, 1, p.X, p.Y, 0));
+            OnMouseUp(new MouseEventArgs(MouseButtons.Right, 1, p.X, p.Y, 0));
+        }
+
         public void ClickAt(double x, double y, bool ctrl = false)
         {
             Press(Px(x, y), ctrl);

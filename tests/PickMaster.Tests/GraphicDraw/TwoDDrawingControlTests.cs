@@ -228,6 +228,106 @@ namespace PickMaster.Tests.GraphicDraw
         }
 
         [Fact]
+        public void EachEditIsOneUndoStepAndANewEditEndsTheRedoHistory()
+        {
+            // Neither a right click after a drag nor a rubber band over nothing records a step.
+            var c = new LayoutSurface();
+            string start = c.Snap();
+            c.Drag(Px(0.2, 0.15), Px(0.3, 0.15));
+            string dragged = c.Snap();
+            c.RightClick(Px(0.7, 0.3));
+            c.Drag(Px(0.05, 0.85), Px(0.1, 0.8));
+            c.Undo();
+            Assert.Equal(start, c.Snap());
+
+            // A new drag after an undo leaves nothing to redo.
+            c.Drag(Px(0.2, 0.15), Px(0.2, 0.3));
+            string other = c.Snap();
+            c.Redo();
+            Assert.Equal(other, c.Snap());
+
+            // What undo and redo bring back is a copy: a later selection or edit does not rewrite
+            // the history.
+            c = new LayoutSurface();
+            c.Drag(Px(0.2, 0.15), Px(0.3, 0.15));
+            c.Undo();
+            c.ClickAt(0.2, 0.5);
+            c.Redo();
+            c.ClickAt(0.45, 0.2);
+            c.Rotate(90);
+            c.Undo();
+            c.Undo();
+            Assert.Equal(0, c.SelectCount);
+            c.Redo();
+            Assert.Equal(dragged, c.Snap());
+
+            // Paste is one step.
+            c = new LayoutSurface();
+            c.ClickAt(0.2, 0.15);
+            c.ClickAt(0.45, 0.2, ctrl: true);
+            c.Copy();
+            c.Paste();
+            c.Undo();
+            c.Undo();
+            Assert.Equal(4, c.ItemCount);
+
+            // Reading the selection records nothing, so undo takes back the rotation before it.
+            c = new LayoutSurface();
+            c.ClickAt(0.2, 0.15);
+            c.Rotate(90);
+            c.GetSelectedOrder();
+            c.GetSelectedAccepted();
+            c.GetSelectedItemRotation();
+            c.Undo();
+            Assert.Equal(start, c.Snap());
+
+            // Each mirror is a step of its own.
+            c = new LayoutSurface();
+            c.MoveLayoutToCenterOfContainer();
+            string centred = c.Snap();
+            c.MirrorX();
+            string mirrored = c.Snap();
+            c.MirrorY();
+            c.Undo();
+            Assert.Equal(mirrored, c.Snap());
+            c.Undo();
+            Assert.Equal(centred, c.Snap());
+            c.Redo();
+            Assert.Equal(mirrored, c.Snap());
+        }
+
+        [Fact]
+        public void ShapesBroughtBackByUndoDrawLikeTheOriginals()
+        {
+            var faced = new Item(eItemType.Box) { Name = "faced", Size = new Vector3(0.2, 0.1, 0.1), ItemColor = Color.Orange, FacingData = new Facing { Front = true } };
+            var c = new LayoutSurface(Area(faced, 5, 0.1, 0.7));
+            Func<Bitmap, Color, double, double, bool> shows = (b, colour, x, y) => Enumerable.Range(-3, 7)
+                .Any(i => Enumerable.Range(-3, 7).Any(j => b.GetPixel(Px(x, y).X + i, Px(x, y).Y + j).ToArgb() == colour.ToArgb()));
+            using (Bitmap b = c.Render())
+            {
+                Assert.True(shows(b, Color.Green, 0.2, 0.71));
+            }
+
+            c.ClickAt(0.2, 0.75);
+            c.Rotate(90);
+            c.Undo();
+            using (Bitmap b = c.Render())
+            {
+                // The front facing mark and the can's fill are there again.
+                Assert.True(shows(b, Color.Green, 0.2, 0.71));
+                Assert.True(shows(b, Color.Violet, 0.2, 0.47));
+            }
+
+            // The copy that a drag moves is filled too.
+            c.Press(Px(0.2, 0.5));
+            c.MoveTo(Px(0.35, 0.5));
+            using (Bitmap b = c.Render())
+            {
+                Assert.True(shows(b, Color.Violet, 0.35, 0.47));
+            }
+        }
+
+        [Fact]
         public void GetsAndSetsOrderAcceptedRotationAndPositionOfTheSelection()
         {
             var c = new LayoutSurface();
