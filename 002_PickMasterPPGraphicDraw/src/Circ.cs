@@ -187,6 +187,26 @@ namespace PickMasterPP.GraphicDraw
         }
 
         /// <summary>
+        /// Mirrors the centre and the direction mark, as a box's corners and its angle mirror.
+        /// </summary>
+        public void XMirror(SizeF pSize)
+        {
+            PointF p = new PointF(this.m_X, this.m_Y);
+            BasicMath.XFlipPoint(pSize, ref p);
+            this.m_X = p.X;
+            this.m_Rot = -this.m_Rot;
+            UpdateCirclePoints();
+            UpdatePath();
+        }
+
+        public void YMirror(SizeF pSize)
+        {
+            this.m_Rot = -this.m_Rot;
+            Flip(pSize);
+            UpdatePath();
+        }
+
+        /// <summary>
         /// Reuses the existing path object when there is one, so holders of Path see the new
         /// outline without taking a new reference.
         /// </summary>
@@ -263,11 +283,16 @@ namespace PickMasterPP.GraphicDraw
         }
 
         /// <summary>
-        /// cx and cy are ignored; the circle turns about its own centre, which only moves the
-        /// direction mark.
+        /// The centre turns about (cx, cy) as a box's corners do, and the direction mark with it.
         /// </summary>
         public void Rotate(float Angle, float cx, float cy)
         {
+            PointF[] centre = { new PointF(m_X, m_Y) };
+            Matrix mp = new Matrix();
+            mp.RotateAt(Angle, new PointF(cx, cy));
+            mp.TransformPoints(centre);
+            m_X = centre[0].X;
+            m_Y = centre[0].Y;
             m_Rot += (float)Helper.ConvertFromAngleToRad(Angle);
             UpdateCirclePoints();
             UpdatePath();
@@ -355,10 +380,10 @@ namespace PickMasterPP.GraphicDraw
         // to Judge this Circ whether it is overlap with other object
         public bool Intersects(Circ circ)
         {
-            // Centre distance minus both radii; below the margin means overlap or near contact.
-            // Radii 5 and 5 with centres 10.005 apart give 0.005, which counts.
+            // Both radii minus the centre distance; only an overlap larger than the margin counts,
+            // as for boxes. Radii 5 and 5 with centres 9.995 apart give 0.005, which does not.
             bool isIn = false;
-            if (Math.Sqrt((circ.X - m_X) * (circ.X - m_X) + (circ.Y - m_Y) * (circ.Y - m_Y)) - (circ.Radius + m_Radius) < ITEM_ERROR_MARGIN)
+            if ((circ.Radius + m_Radius) - Math.Sqrt((circ.X - m_X) * (circ.X - m_X) + (circ.Y - m_Y) * (circ.Y - m_Y)) > ITEM_ERROR_MARGIN)
             {
                 isIn = true;
             }

@@ -251,6 +251,18 @@ namespace PickMasterPP.GraphicDraw
             return m_currentCirc.Intersects(bshape, PatternBase);
         }
 
+        public override void MirrorX()
+        {
+            m_currentCirc.XMirror(this.PatternBase);
+            RotAngle = -RotAngle;
+        }
+
+        public override void MirrorY()
+        {
+            m_currentCirc.YMirror(this.PatternBase);
+            RotAngle = -RotAngle;
+        }
+
         public override void DrawOrder(Graphics g)
         {
             this.m_currentCirc.DrawOrder(g, Order.ToString());

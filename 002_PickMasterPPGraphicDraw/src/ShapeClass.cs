@@ -1073,14 +1073,16 @@ namespace PickMasterPP.GraphicDraw
         public override void MirrorX()
         {
             // XMirror already rebuilds the outline. GeneratePath here also turns the corner mark
-            // on again.
+            // on again. The mirrored outline lies at the negated angle.
             m_currentRect.XMirror(this.PatternBase);
             GeneratePath();
+            RotAngle = -RotAngle;
         }
         public override void MirrorY()
         {
             m_currentRect.YMirror(this.PatternBase);
             GeneratePath();
+            RotAngle = -RotAngle;
         }
 
 

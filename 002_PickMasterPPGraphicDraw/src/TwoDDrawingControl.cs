@@ -749,7 +749,7 @@ namespace PickMasterPP.GraphicDraw {
 			action.ActionName = "Add Item";
 			action.BeforeActionShapes = CloneShapes();
 
-			BaseShape newShape = new BaseShape();
+			BaseShape newShape = null;
 			float xsize, ysize, coreXsize, coreYsize;
 			xsize = (float)(item.Size.x * (double)1000);
 			ysize = (float)(item.Size.y * (double)1000);
@@ -1710,8 +1710,8 @@ namespace PickMasterPP.GraphicDraw {
 			List<BaseShape> s = this.SelectedShapes();
 			for (int i = 0; i < s.Count; i++) {
 				if (s[i].IsSelect) {
-					// The angle is truncated to whole degrees. Only the stored angle changes; the
-					// geometry is not rotated.
+					// The angle is truncated to whole degrees; the shape turns to it about its centre.
+					s[i].Rotate((int)angle - s[i].RotAngle, s[i].CenterPoint.X, s[i].CenterPoint.Y);
 					s[i].RotAngle = (int)angle;
 				}
 			}
@@ -1856,14 +1856,14 @@ namespace PickMasterPP.GraphicDraw {
 		#region Menu events
 
 		/// <summary>
-		/// Adds another instance of the first selected shape's object, or of the externally
-		/// selected object when nothing is selected.
+		/// Adds another instance of the first selected shape's object (a container box's pattern),
+		/// or of the externally selected object when nothing is selected.
 		/// </summary>
 		private void addToolStripMenuItem_Click(object sender, EventArgs e) {
 			BaseObject item = null;
 			for (int i = 0; i < m_allShapes.Count; i++) {
 				if (m_allShapes[i].IsSelect) {
-					item = m_allShapes[i].Item;
+					item = m_allShapes[i] is ContainerBox ? (m_allShapes[i] as ContainerBox).Pattern : (BaseObject)m_allShapes[i].Item;
 					break;
 				}
 			}

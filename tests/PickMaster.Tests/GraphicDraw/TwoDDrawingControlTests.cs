@@ -143,6 +143,69 @@ namespace PickMaster.Tests.GraphicDraw
         }
 
         [Fact]
+        public void CylindersTurnAndMirrorWithTheLayout()
+        {
+            // The can's centre turns a quarter clockwise about (0.425, 0.4) with the boxes.
+            var c = new LayoutSurface();
+            c.LayoutRotate();
+            At(0.525, 0.625, c.Applied()[2].P0);
+            c.MirrorX();
+            At(0.375, 0.625, c.Applied()[2].P0);
+            Assert.Equal(Math.PI / 2, c.Applied()[2].Rot, 6);
+            c.MirrorY();
+            At(0.375, 0.275, c.Applied()[2].P0);
+            Assert.Equal(-Math.PI / 2, c.Applied()[2].Rot, 6);
+        }
+
+        [Fact]
+        public void MirroringATurnedBoxAndSettingARotationTurnItsOutlineAndItsAngleTogether()
+        {
+            // After the layout rotate the small box lies at 0.125..0.225 x 0.525..0.725.
+            var c = new LayoutSurface();
+            c.LayoutRotate();
+            c.MirrorX();
+            var small = c.Applied()[0];
+            Assert.Equal(Math.PI / 2, small.Rot, 6);
+            At(0.775, 0.525, small.P0);
+            At(0.675, 0.525, small.P1);
+            At(0.775, 0.725, small.P3);
+            c.MirrorY();
+            small = c.Applied()[0];
+            Assert.Equal(-Math.PI / 2, small.Rot, 6);
+            At(0.675, 0.375, small.P0);
+            At(0.775, 0.375, small.P1);
+            At(0.675, 0.175, small.P3);
+
+            // Setting the angle turns the box to it about its centre, as a rotation by the difference does.
+            var rotated = new LayoutSurface();
+            rotated.ClickAt(0.2, 0.15);
+            rotated.Rotate(90);
+            c = new LayoutSurface();
+            c.ClickAt(0.2, 0.15);
+            c.Rotate(30);
+            c.SetSelectedItemRotation(90);
+            Assert.Equal(rotated.Snap(), c.Snap());
+        }
+
+        [Fact]
+        public void AddOnASelectedPatternAddsThatPatternAndAnItemOfNoKnownTypeNothing()
+        {
+            var c = new LayoutSurface();
+            c.ClickAt(0.65, 0.65);
+            c.ReadOnly = false;
+            c.ContextMenuStrip.Items[0].PerformClick();
+            var areas = c.Applied();
+            Assert.Equal(5, areas.Count);
+            Assert.Equal("crate", areas[4].Item.Name);
+            Assert.Equal(5, areas[4].Order);
+            Assert.True(areas[4].IsContainerPatternArea);
+            Assert.Equal(CratePattern.ID, areas[4].ContainerPatternId);
+
+            c.Add(Crate);
+            Assert.Equal(5, c.ItemCount);
+        }
+
+        [Fact]
         public void AlignsToTheLastClickedShapeAndDistributesEdgeToEdge()
         {
             var c = new LayoutSurface();
@@ -352,7 +415,8 @@ namespace PickMaster.Tests.GraphicDraw
             var small = c.Applied()[0];
             Assert.False(small.Accepted);
             Assert.Equal(-Helper.ConvertFromAngleToRad(30), small.Rot, 6);
-            At(0.3, 0.35, small.P0);
+            // Turned by 30 degrees about its centre, (0.4, 0.4).
+            At(0.4 - 0.1 * Math.Cos(Math.PI / 6) - 0.05 * Math.Sin(Math.PI / 6), 0.4 + 0.1 * Math.Sin(Math.PI / 6) - 0.05 * Math.Cos(Math.PI / 6), small.P0);
             Assert.Equal(0.02, small.P0.z, 6);
         }
 
@@ -365,6 +429,9 @@ namespace PickMaster.Tests.GraphicDraw
             c.ClickAt(0.2, 0.15);
             c.SetSelectedItemPosition(450, 700, 0);
             Assert.True(c.CheckOverlapStatus());
+            // Cans that touch do not overlap; cans that overlap do.
+            Assert.False(new LayoutSurface(Area(Can, 5, 0.3, 0.5)).CheckOverlapStatus());
+            Assert.True(new LayoutSurface(Area(Can, 5, 0.28, 0.5)).CheckOverlapStatus());
 
             // Zoomed in by 5%, the small box's middle shows at (240.5, 818), and 105 px are 100 mm.
             c = new LayoutSurface();
