@@ -42,10 +42,13 @@ namespace PickMasterPP.LayoutCalculator
             int maxFitY = (int)((borderSize.v + itemMargin.v) / (Shape.Size.y + itemMargin.v) + ToleraseForBlock);
 
             // if item larger than boarder, then automatically fits one item in center, continue next rotation
-            if (maxFitX == 0 || maxFitY == 0)
+            if ((maxFitX == 0 || maxFitY == 0)
+                && ((int)((borderSize.u + itemMargin.v) / (Shape.Size.y + itemMargin.v) + ToleraseForBlock) == 0
+                    || (int)((borderSize.v + itemMargin.u) / (Shape.Size.x + itemMargin.u) + ToleraseForBlock) == 0))
             {
-                // An item larger than the border on either axis still gets one centred item per
-                // orientation, so the caller never receives an empty dictionary here.
+                // An item larger than the border in both orientations still gets one centred item
+                // per orientation, so the caller never receives an empty dictionary here. One that
+                // fits only turned gets the turned grids from the loops below.
                 uniBlock.alignment = BoxAlignment.X;
                 uniBlock.nrOfBlocksInX = 1;
                 uniBlock.nrOfBlocksInY = 1;
@@ -145,6 +148,7 @@ namespace PickMasterPP.LayoutCalculator
             Vector3 sizeShape = shape.Size;
             ItemSize.u = shape.Size.x;
             ItemSize.v = shape.Size.y;
+            itemMargin = new Vector2(0, 0);
 
             List<ItemAreaCollection> listPossibleLayouts = new List<ItemAreaCollection>();
 

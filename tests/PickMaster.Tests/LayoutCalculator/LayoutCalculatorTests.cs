@@ -76,6 +76,12 @@ namespace PickMaster.Tests.LayoutCalculator
                 Assert.Single(layout);
                 AssertCentred(layout, 0.5, 0.375);
             }
+
+            // Too long for the pallet unless turned: only the turned grids.
+            layouts = new LayoutCalculateFactory().GetAllLayout(Shape(eItemType.Box, 0.25, 1.0),
+                new Vector2(1.0, 0.75), new Vector2(0, 0), new Vector2(0, 0));
+            Assert.Equal(new[] { "VerticalX1Y1", "VerticalX1Y2", "VerticalX1Y3" }, layouts.Keys.OrderBy(k => k));
+            Assert.Equal(3, layouts["VerticalX1Y3"].Count);
         }
 
         [Fact]
@@ -139,6 +145,14 @@ namespace PickMaster.Tests.LayoutCalculator
             AssertPoint(0.45, 0.5, result[0][0].P2);
             AssertCentred(result[0], 0.6, 0.5);
             AssertCentred(result[1], 0.6, 0.5);
+
+            // The same on an instance that has calculated with an item margin before.
+            var used = new CalculateUniBlock();
+            used.Calculate(Shape(eItemType.Box, 0.25, 0.3), new Vector2(1.2, 1.0), new Vector2(0, 0), new Vector2(0.05, 0.05));
+            var again = used.CalculateWithInnerBondary(Shape(eItemType.Box, 0.25, 0.3),
+                new Vector2(1.2, 1.0), new Vector2(0, 0), new Vector2(1.0, 0.5));
+            AssertPoint(0.15, 0.25, again[0][0].P0);
+            AssertCentred(again[0], 0.6, 0.5);
         }
 
         [Fact]
