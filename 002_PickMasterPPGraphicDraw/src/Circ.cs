@@ -163,6 +163,7 @@ namespace PickMasterPP.GraphicDraw
             // m_Rot is taken in radians here, unlike the degrees passed to Rotate.
             m_radiuspoint = new PointF((float)(m_X + m_Radius * Math.Cos(m_Rot)),
                 (float)(m_Y + m_Radius * Math.Sin(m_Rot)));
+            UpdatePath();
         }
 
         public PointF CenterPoint
@@ -234,8 +235,8 @@ namespace PickMasterPP.GraphicDraw
         }
 
         /// <summary>
-        /// The path is built lazily on first draw; after later moves it is rebuilt only by
-        /// UpdatePath or GeneratePath.
+        /// The path is rebuilt with the outline points, so a flip or a new centre is drawn where it
+        /// is.
         /// </summary>
         public void Draw(Graphics g, Brush FillBrush, Pen BorderPen)
         {
@@ -291,6 +292,7 @@ namespace PickMasterPP.GraphicDraw
             Matrix mp = new Matrix();
             mp.RotateAt(Angle, new PointF(cx, cy));
             mp.TransformPoints(centre);
+            mp.Dispose();
             m_X = centre[0].X;
             m_Y = centre[0].Y;
             m_Rot += (float)Helper.ConvertFromAngleToRad(Angle);
@@ -452,7 +454,8 @@ namespace PickMasterPP.GraphicDraw
         {
             int FontSize = 200;
             double Factor = 0.5;
-            // Each pass makes a new Font and leaves the previous one undisposed.
+            // Each pass makes a new Font and disposes the one it replaces.
+            DrawingFactor.WordFont.Dispose();
             DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, FontSize - 1);
             SizeF ssSize = g.MeasureString(s, DrawingFactor.WordFont);
             while (ssSize.Width > ((m_Radius) * Factor)
@@ -463,6 +466,7 @@ namespace PickMasterPP.GraphicDraw
                 {
                     break;
                 }
+                DrawingFactor.WordFont.Dispose();
                 DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, FontSize - 1);
                 ssSize = g.MeasureString(s, DrawingFactor.WordFont);
             }
@@ -474,6 +478,7 @@ namespace PickMasterPP.GraphicDraw
         {
             int FontSize = 200;
             double Factor = 0.5;
+            DrawingFactor.WordFont.Dispose();
             DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, FontSize - 1);
             SizeF ssSize = g.MeasureString(s, DrawingFactor.WordFont);
             while (ssSize.Width > ((m_Radius) * Factor)
@@ -484,6 +489,7 @@ namespace PickMasterPP.GraphicDraw
                 {
                     break;
                 }
+                DrawingFactor.WordFont.Dispose();
                 DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, FontSize - 1);
                 ssSize = g.MeasureString(s, DrawingFactor.WordFont);
             }

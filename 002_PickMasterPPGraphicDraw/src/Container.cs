@@ -84,10 +84,9 @@ namespace PickMasterPP.GraphicDraw
             }
             foreach (RectangleF rt in Rects)
             {                
-                g.DrawRectangle(DrawingFactor.BlackPen, rt.X, rt.Y, rt.Width, rt.Height);
-                // The fill comes after the outline, so it paints over the inner half of the pen
-                // stroke.
+                // The fill comes before the outline, so every edge stays visible.
                 g.FillRectangle(br, rt);
+                g.DrawRectangle(DrawingFactor.BlackPen, rt.X, rt.Y, rt.Width, rt.Height);
             }
             // The triangle is filled last so it stays visible on top of the compartments.
             g.FillPath(DrawingFactor.TriangleBrush, Trianglepath);
@@ -132,8 +131,8 @@ namespace PickMasterPP.GraphicDraw
                 temp.Width = temp.Width * 1000;
                 Rects[i] = temp;
             }
-            // A new path is created so the old triangle is not kept.
-            Trianglepath = new GraphicsPath();
+            // The path is emptied so the old triangle is not kept.
+            Trianglepath.Reset();
             //triangle is pointed to UP, draw a triangle
             if (Helper.EqualValues(TrianglePoint.Y, 0))
             {
@@ -189,6 +188,7 @@ namespace PickMasterPP.GraphicDraw
             // The font size is always step - 1, so the search starts at 199 and shrinks one point
             // at a time until the text fits in half the width and half the height.
             int step = 200;
+            DrawingFactor.WordFont.Dispose();
             DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, step - 1);
             SizeF temp = g.MeasureString(s, DrawingFactor.WordFont);
             while (temp.Width > ((Right - Left) / 2) || temp.Height > ((Bottom - Top) / 2))
@@ -203,6 +203,7 @@ namespace PickMasterPP.GraphicDraw
                 }
                 else if (step > 1)
                 {
+                    DrawingFactor.WordFont.Dispose();
                     DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, step - 1);
                 }
                 temp = g.MeasureString(s, DrawingFactor.WordFont);

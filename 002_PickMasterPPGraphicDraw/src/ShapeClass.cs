@@ -340,6 +340,7 @@ namespace PickMasterPP.GraphicDraw
             mp.RotateAt(Angle, pf);
             PointF[] pfr = new PointF[] { m_p0, m_p1, m_p2, m_p3 };
             mp.TransformPoints(pfr);
+            mp.Dispose();
 
             m_p0 = pfr[0];
             m_p1 = pfr[1];
@@ -493,6 +494,7 @@ namespace PickMasterPP.GraphicDraw
             
             // The font is stored in the shared DrawingFactor.WordFont. Each call therefore changes
             // the font used by every later draw until it is set again.
+            DrawingFactor.WordFont.Dispose();
             DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, OrdSize - 1);
             SizeF OrderStringSize = g.MeasureString(s, DrawingFactor.WordFont);
             double FieldWidth = Math.Min(BasicMath.PointDistance(m_p0, m_p1), BasicMath.PointDistance(m_p0, m_p3));
@@ -504,6 +506,7 @@ namespace PickMasterPP.GraphicDraw
                 // The last font created is 7 pt, from OrdSize 8. If text does not fit even then,
                 // it is drawn at 7 pt anyway.
                 if (OrdSize == 7) break;
+                DrawingFactor.WordFont.Dispose();
                 DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, OrdSize - 1);
                 OrderStringSize = g.MeasureString(s, DrawingFactor.WordFont);
             }
@@ -518,6 +521,7 @@ namespace PickMasterPP.GraphicDraw
             int NameSize = 200;
             double PortionLimt = 0.3;
 
+            DrawingFactor.WordFont.Dispose();
             DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, NameSize-1);
             SizeF NameStringSize = g.MeasureString(s, DrawingFactor.WordFont);
             double FieldWidth = Math.Min(BasicMath.PointDistance(m_p0, m_p1), BasicMath.PointDistance(m_p0, m_p3));
@@ -527,6 +531,7 @@ namespace PickMasterPP.GraphicDraw
             {
                 NameSize--;
                 if (NameSize == 7) break;
+                DrawingFactor.WordFont.Dispose();
                 DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, NameSize - 1);
                 NameStringSize = g.MeasureString(s, DrawingFactor.WordFont);
             }

@@ -1813,6 +1813,7 @@ namespace PickMasterPP.GraphicDraw {
 			if (fsize <= 1) {
 				fsize = 1;
 			}
+			m_frameFont?.Dispose();
 			m_frameFont = new Font(FontFamily.GenericSansSerif, fsize);
 			try {
 				g.DrawString("X", m_frameFont, DrawingFactor.ContainerBrush, tmpoint);
@@ -1842,6 +1843,7 @@ namespace PickMasterPP.GraphicDraw {
 				if (fsize2 <= 1) {
 					fsize2 = 1;
 				}
+				m_frameFont?.Dispose();
 				m_frameFont = new Font(FontFamily.GenericSansSerif, fsize2);
 				try {
 					g.DrawString("TCP x", m_frameFont, DrawingFactor.ContainerBrush, tmpoint2);

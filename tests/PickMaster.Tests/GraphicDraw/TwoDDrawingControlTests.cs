@@ -3,10 +3,12 @@ namespace PickMaster.Tests.GraphicDraw
     using System;
     using System.Drawing;
     using System.Linq;
+    using System.Reflection;
     using System.Windows.Forms;
     using ABB.Robotics.Math;
     using PickMasterPP.Common;
     using PickMasterPP.DataLayer;
+    using PickMasterPP.GraphicDraw;
     using Xunit;
     using AlignType = PickMasterPP.GraphicDraw.TwoDDrawingControl.AlignType;
     using static LayoutSurface;
@@ -43,6 +45,17 @@ namespace PickMaster.Tests.GraphicDraw
                 Assert.True(written(0.45, 0.2));
                 Assert.True(written(0.2, 0.5));
                 Assert.False(written(0.65, 0.65));
+            }
+
+            // The next paint frees the fonts that the last one left for the labels and the axes.
+            Font word = (Font)typeof(TwoDDrawingControl).Assembly.GetType("PickMasterPP.GraphicDraw.DrawingFactor").GetField("WordFont").GetValue(null);
+            Font axes = (Font)typeof(TwoDDrawingControl).GetField("m_frameFont", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c);
+            c.Render().Dispose();
+            using (Bitmap b = new Bitmap(1, 1))
+            using (Graphics g = Graphics.FromImage(b))
+            {
+                Assert.Throws<ArgumentException>(() => g.MeasureString("1", word));
+                Assert.Throws<ArgumentException>(() => g.MeasureString("1", axes));
             }
         }
 
