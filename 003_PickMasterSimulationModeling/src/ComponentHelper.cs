@@ -871,19 +871,6 @@ namespace PickMasterSimulation.Modeling
                             }
                         }
 
-                        // The break leaves the outer pattern loop after the first pattern position
-                        // that finds a free slot, so only the first pattern of the item to place
-                        // is matched against the container, and rowCol keeps its zero default in
-                        // that case.
-                        if(prevRowCol != null)
-                        {
-                            if (!markAsPlaced)
-                                break;
-
-                            PMContainer.SetPlacedPosition(scObjectToPlaceIn, prevRowCol);
-                            break;
-                        }
-
                         if ((valveDist < 0 || currValveDist > valveDist))
                         {
                             rowCol = new PatternPosition();
@@ -891,6 +878,20 @@ namespace PickMasterSimulation.Modeling
                             rowCol.Orientation = tpos.EulerXYZ;
                             rowCol.RotPosZ = 0;
                             valveDist = currValveDist;
+                        }
+
+                        // The break leaves the outer pattern loop after the first pattern position
+                        // that finds a free slot, with its fit and distance, so only the first
+                        // pattern position of the item to place is matched against the container.
+                        if(prevRowCol != null)
+                        {
+                            if (valveDist < limit)
+                                rowColDist = valveDist;
+                            if (!markAsPlaced)
+                                break;
+
+                            PMContainer.SetPlacedPosition(scObjectToPlaceIn, prevRowCol);
+                            break;
                         }
                     }
 

@@ -72,7 +72,7 @@ namespace PickMasterSimulation.Modeling
             scWorkArea.StateCache.Add("ConveyorPosition", 0.0);
             scWorkArea.StateCache.Add("ReferencePosition", 0.0);
             scWorkArea.StateCache.Add("PickwareStarted", false);
-            scWorkArea.IOSignals[Connected].Pulse();
+            scWorkArea.IOSignals[Connected].Value = 0;
             scWorkArea.IOSignals[Position].Value = 0.0;
             // Without a queue-idle signal there is nothing to wait for, so the area counts as
             // started right away.

@@ -577,7 +577,7 @@ namespace PickMasterSimulation.Modeling
 			// The count is captured before the loop; each rejected draw removes the first pending
 			// product, and accepted draws leave theirs for HandleNewItem.
 			var count = GetProductInfoList(component).Count;
-			Random rnd = new Random();
+			Random rnd = random;
 			for(var i = 0; i < count; i++)
 			{
 				if (rnd.Next(100) < stability)

@@ -220,7 +220,11 @@ namespace PickMasterSimulation.Modeling
         {
             scTool.StateCache["ToolState"] = ToolState.Grip;
 
-            TryGrip(scTool);
+            // Skips the grip before OnSimulationStart has filled the cache, as release does.
+            if (scTool.StateCache.Count > 1)
+            {
+                TryGrip(scTool);
+            }
         }
 
         private void SetReleaseState(SmartComponent scTool)
@@ -344,7 +348,7 @@ namespace PickMasterSimulation.Modeling
                 // Convert hand position and orientation to world position and orientation
                 Matrix4 savedAttachmentMatrix = (attachment).Transform.GlobalMatrix;
 
-                ChangeParent(attachment, (SmartComponent)scTool.Parent);
+                ChangeParent(attachment, (IHasGraphicComponents)scTool.Parent);
                 ((GraphicComponent)attachment).Transform.GlobalMatrix = savedAttachmentMatrix;
             }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Net;
 using System.Threading.Tasks;
 
 using ABB.Robotics.RobotStudio;
@@ -98,8 +99,8 @@ namespace PickMasterSimulation.Modeling
 			if (GetPositionDelay(scVision) > (simulationTime - picTime))
 				return;
 
-			// This handler is async void, so the step returns at the first await and exceptions
-			// from SendPositions are not seen by the simulator.
+			// This handler is async void, so the step returns at the first await; SendPositions
+			// handles a failed send itself.
 			await SendPositions(scVision, simulationTime, picTime);
 		}
 		/// <summary>
@@ -313,7 +314,7 @@ namespace PickMasterSimulation.Modeling
 		#region Private_Methods
 		/// <summary>
 		/// Each call takes one queued scene, oldest first, so every trigger yields one send in
-		/// trigger order.
+		/// trigger order; the picture timer stays set while scenes wait.
 		/// </summary>
 		private static async Task SendPositions( SmartComponent scVision, double simulationTime, double picTime )
 		{
@@ -327,11 +328,18 @@ namespace PickMasterSimulation.Modeling
 			if (subScene == null)
 				return;
 
-			// send signals
-			await ComponentHelper.SendScene(scVision, subScene);
+			// send signals; a failed send is logged by PMHelper and the simulation goes on
+			try
+			{
+				await ComponentHelper.SendScene(scVision, subScene);
+			}
+			catch (WebException)
+			{
+			}
 
-			// reset timer
-			scVision.StateCache["PictureTakenTime"] = -1.0;
+			// reset timer once no scene waits; a scene queued behind this one goes on the next step
+			if (sceneQueue.Count == 0)
+				scVision.StateCache["PictureTakenTime"] = -1.0;
 		}
 		#endregion
 	}

@@ -8,8 +8,7 @@
 //   short error body.
 // - PUT .../sendscene/?projectpath=P stores the body as P/scene_N.xml (N after the scene files
 //   already there), answers 200 and prints "scene FILE: K positions", then one line per position.
-//   The file holds the bytes as received: UTF-8, though the caller's declaration says utf-16 (it
-//   writes through a StringWriter), so read it with File.ReadAllText and XDocument.Parse.
+//   The file holds the bytes as received: UTF-8, as its declaration says.
 // - A body that is not a scene gets 400 and is not stored; any other request gets 404.
 // It prints one line when it listens and one per refused request, and runs until stopped.
 namespace RisServer

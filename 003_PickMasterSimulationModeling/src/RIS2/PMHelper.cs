@@ -21,7 +21,7 @@ namespace PickMasterSimulation.Modeling.RIS2
 			PickMasterPP.Common.XmlHelper.GetConfigValue("PMRISUrl");
 		/// <summary>
 		/// The first argument is the action path segment and the second is the project path query
-		/// value; the project path is inserted without URL encoding.
+		/// value, URL encoded.
 		/// </summary>
 		static string ProjectRequestFormat = PMUrl + "/{0}/?projectpath={1}";
 
@@ -45,7 +45,7 @@ namespace PickMasterSimulation.Modeling.RIS2
 
 		private static async Task<string> ProjectRequestString(string action, string projectPath, string xmlBody, bool get)
 		{
-			return await RequestString(string.Format(ProjectRequestFormat, action, projectPath), get, xmlBody);
+			return await RequestString(string.Format(ProjectRequestFormat, action, Uri.EscapeDataString(projectPath)), get, xmlBody);
 		}
 
 		private static async Task<string> RequestString(string url, bool get)
@@ -63,18 +63,18 @@ namespace PickMasterSimulation.Modeling.RIS2
 			// non-empty body.
 			request.Method = get ? "GET" : "PUT";
 			string xml = string.Empty;
-			if (!get && !string.IsNullOrEmpty(xmlBody))
-			{
-				var byteArray = Encoding.UTF8.GetBytes(xmlBody);
-				using (var requestStream = await request.GetRequestStreamAsync())
-				{
-					await requestStream.WriteAsync(byteArray, 0, byteArray.Length);
-				}
-			}
-
 			// Process http request.
 			try
 			{
+				if (!get && !string.IsNullOrEmpty(xmlBody))
+				{
+					var byteArray = Encoding.UTF8.GetBytes(xmlBody);
+					using (var requestStream = await request.GetRequestStreamAsync())
+					{
+						await requestStream.WriteAsync(byteArray, 0, byteArray.Length);
+					}
+				}
+
 				using (var response = await request.GetResponseAsync() as HttpWebResponse)
 				{
 					if (request.HaveResponse && response != null)
@@ -98,6 +98,12 @@ namespace PickMasterSimulation.Modeling.RIS2
 						}
 					}
 				}
+				else
+				{
+					PickMasterPP.Common.Helper.OutputLog(webEx.Message, ABB.Robotics.RobotStudio.LogMessageSeverity.Error);
+				}
+				// The caller learns that the request failed.
+				throw;
 			}
 			return xml;
 		}

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text;
 using System.Xml;
 
 namespace PickMasterSimulation.Modeling.RIS2
@@ -30,9 +31,10 @@ namespace PickMasterSimulation.Modeling.RIS2
 			// so the receiver parses numbers the same way.
 			var provider = CultureInfo.InvariantCulture;
 			var quantity = Quantity.GetBuiltinQuantity(BuiltinQuantity.Angle);
-            using (var sw = new StringWriter(CultureInfo.InvariantCulture))
+            // The XML is written as UTF-8, the encoding PMHelper sends and the declaration names.
+            using (var stream = new MemoryStream())
 			{
-				using (var xmlWriter = new XmlTextWriter(sw))
+				using (var xmlWriter = new XmlTextWriter(stream, new UTF8Encoding(false)))
 				{
 					xmlWriter.Formatting = Formatting.Indented;
 					xmlWriter.WriteStartDocument();
@@ -72,7 +74,8 @@ namespace PickMasterSimulation.Modeling.RIS2
 					xmlWriter.WriteEndElement();
 					xmlWriter.WriteEndElement();
 					xmlWriter.WriteEndDocument();
-					body = sw.ToString();
+					xmlWriter.Flush();
+					body = Encoding.UTF8.GetString(stream.ToArray());
 				}
 			}
 			return body;

@@ -16,7 +16,11 @@ namespace PickMaster.Tests.Simulation
             Set(conveyor, "Acc", 1.0);
             Set(conveyor, "Dec", 2.0);
             Set(area, "QueueIdleSignal", "doQueueIdle");
+            // Another area's ConnectedOut drives this one's WaitWobjIn: a start does not connect it.
+            var other = Add(Add(line, "PMConveyor", "Other"), "PMConveyorWorkArea", "OtherArea");
+            line.Connections.Add(new IOConnection(other, "ConnectedOut", area, "WaitWobjIn"));
             Simulator.Start(Station);
+            Assert.Equal(0, Signal(area, "ConnectedOut"));
             Signal(conveyor, "CnvStartStopIn", 1);
 
             // Started but the controller's queue has not gone idle yet: the belt stays.

@@ -216,6 +216,17 @@ namespace PickMaster.Tests.Simulation
             Release();
             Assert.Same(container, second.Parent);
             Same(new Matrix4(new Vector3(2.2, 0.1, 0.05), new Vector3(0, 0, 0.4)), second.Transform.GlobalMatrix);
+
+            // An item with a pattern of its own goes to the free slot nearest to its pattern position, which is then taken.
+            var third = Item(Belt(pick), "third", new Matrix4(new Vector3(0.9, 0, 0)));
+            Set(Add(third, "PMPattern", "Valves"), "Positions", "0 0 0 0 0 0 0;");
+            ToolTo(new Vector3(0.9, 0, 0));
+            Grip();
+            ToolTo(new Vector3(2.14, 0.1, 0.09));
+            Release();
+            Assert.Same(container, third.Parent);
+            Same(new Matrix4(new Vector3(2.1, 0.1, 0.15)), third.Transform.GlobalMatrix);
+            Assert.Equal(3, PMContainer.GetPlacedPositions(container).Count);
         }
 
         [Fact]
@@ -259,6 +270,16 @@ namespace PickMaster.Tests.Simulation
             Assert.Same(line, item.Parent);
             Same(new Matrix4(new Vector3(0.5, 2.3, 0)), item.Transform.GlobalMatrix);
             Assert.True(PMItemBase.IsPlaced(item));
+
+            // A tool moved out of its line into the station drops the item into the station.
+            var next = Item(Belt(pick), "next", new Matrix4(new Vector3(0.7, 0, 0)));
+            ToolTo(new Vector3(0.7, 0, 0));
+            Grip();
+            line.GraphicComponents.Remove(tool);
+            Station.GraphicComponents.Add(tool);
+            Release();
+            Assert.Same(Station, next.Parent);
+            Same(new Matrix4(new Vector3(0.7, 0, 0)), next.Transform.GlobalMatrix);
         }
 
         [Fact]

@@ -26,6 +26,7 @@ namespace PickMaster.Tests.Simulation
         readonly Process process;
         readonly StringBuilder output = new StringBuilder();
         Uri url;
+        bool disposed;
 
         /// <summary>stubs/RisServer/bin/CONFIG/net48 of the repo this test build sits in.</summary>
         public static string BuiltFolder
@@ -119,6 +120,9 @@ namespace PickMaster.Tests.Simulation
         /// </summary>
         public void Dispose()
         {
+            if (disposed)
+                return;
+            disposed = true;
             if (!process.HasExited)
             {
                 if (url != null)
@@ -162,7 +166,8 @@ namespace PickMaster.Tests.Simulation
                 Assert.Contains("scene " + Path.Combine(project, "scene_1.xml") + ": 2 positions", service.Output);
                 Assert.Contains("item 11111111-1111-1111-1111-111111111111 x 250 y -12.5 z 100 mm, angles 0 0 90, level 0", service.Output);
                 Assert.Contains("item 22222222-2222-2222-2222-222222222222 x 1000 y 500 z 0 mm, angles 0 0 -45, level 1", service.Output);
-                var stored = XDocument.Parse(File.ReadAllText(Path.Combine(project, "scene_1.xml")));
+                // The stored bytes read as their declaration says.
+                var stored = XDocument.Load(Path.Combine(project, "scene_1.xml"));
                 Assert.Equal(project, (string)stored.Root.Element("ProjectPath"));
 
                 // The next scene goes to the next file.
@@ -176,25 +181,29 @@ namespace PickMaster.Tests.Simulation
         {
             var project = Path.Combine(temp, "project");
             var server = RisService.CopyWithPassword(Path.Combine(temp, "server"), "another-password");
-            using (var service = new RisService(server))
+            var was = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try
             {
-                var was = Console.Out;
-                var log = new StringWriter();
-                Console.SetOut(log);
-                try
+                using (var service = new RisService(server))
                 {
-                    await RisService.Within(PMHelper.SendScene(Positions, Source, project));
-                }
-                finally
-                {
-                    Console.SetOut(was);
+                    await Assert.ThrowsAsync<WebException>(() => RisService.Within(PMHelper.SendScene(Positions, Source, project)));
+                    Assert.Contains("refused PUT", service.Output);
+                    Assert.DoesNotContain("scene ", service.Output);
                 }
 
-                Assert.Contains("Error [PickMaster] Unauthorized: wrong or missing credentials.", log.ToString());
-                Assert.Contains("refused PUT", service.Output);
-                Assert.DoesNotContain("scene ", service.Output);
-                Assert.False(Directory.Exists(project));
+                // With no service listening the send fails too, and the log says why.
+                await Assert.ThrowsAsync<WebException>(() => RisService.Within(PMHelper.SendScene(Positions, Source, project)));
             }
+            finally
+            {
+                Console.SetOut(was);
+            }
+
+            Assert.Contains("Error [PickMaster] Unauthorized: wrong or missing credentials.", log.ToString());
+            Assert.Equal(2, log.ToString().Split('\n').Count(l => l.StartsWith("Error [PickMaster]")));
+            Assert.False(Directory.Exists(project));
         }
 
         [Fact]

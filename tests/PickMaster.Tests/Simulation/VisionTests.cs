@@ -6,6 +6,7 @@ namespace PickMaster.Tests.Simulation
     using System.Globalization;
     using System.IO;
     using System.Linq;
+    using System.Threading;
     using System.Xml.Linq;
     using ABB.Robotics.Math;
     using ABB.Robotics.RobotStudio.Stations;
@@ -93,6 +94,25 @@ namespace PickMaster.Tests.Simulation
             Assert.Equal(Color.Green, light.Color);
             Simulator.Step(10);
             Assert.Equal(Color.White, light.Color);
+
+            // With the service gone a picture's send fails, the log says so and the simulation goes on.
+            service.Dispose();
+            var was = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                camera.IOSignals["TrigVisionIn"].Pulse();
+                for (int i = 0; i < 200 && !log.ToString().Contains("Error [PickMaster]"); i++)
+                    Thread.Sleep(50);
+                Thread.Sleep(200);
+            }
+            finally
+            {
+                Console.SetOut(was);
+            }
+            Assert.Contains("Error [PickMaster]", log.ToString());
+            Simulator.Step(10);
         }
 
         [Fact]
@@ -111,6 +131,17 @@ namespace PickMaster.Tests.Simulation
 
             Assert.Empty(queue);
             Assert.Equal(new[] { "00000001 500 100 50 0 0 0 0" }, Scene());
+
+            // Two pictures within the delay: the first scene leaves a delay after the second picture, the other one step later.
+            camera.IOSignals["TrigVisionIn"].Pulse();
+            Simulator.Step(10);
+            camera.IOSignals["TrigVisionIn"].Pulse();
+            Steps(5, 10);
+            Assert.True(service.WaitFor("scene_2.xml"), service.Output);
+            Thread.Sleep(500);
+            Simulator.Step(10);
+            Assert.True(service.WaitFor("scene_3.xml"), service.Output);
+            Assert.Empty(queue);
         }
 
         [Fact]
