@@ -197,14 +197,12 @@ namespace PickMasterPP.GraphicDraw
             this.m_X = p.X;
             this.m_Rot = -this.m_Rot;
             UpdateCirclePoints();
-            UpdatePath();
         }
 
         public void YMirror(SizeF pSize)
         {
             this.m_Rot = -this.m_Rot;
             Flip(pSize);
-            UpdatePath();
         }
 
         /// <summary>
@@ -240,11 +238,6 @@ namespace PickMasterPP.GraphicDraw
         /// </summary>
         public void Draw(Graphics g, Brush FillBrush, Pen BorderPen)
         {
-            if (null == m_path)
-            {
-                GeneratePath();
-            }
-
             g.FillPath(FillBrush, m_path);
 
             PointF[] p_array = this.m_points.ToArray();
@@ -297,7 +290,6 @@ namespace PickMasterPP.GraphicDraw
             m_Y = centre[0].Y;
             m_Rot += (float)Helper.ConvertFromAngleToRad(Angle);
             UpdateCirclePoints();
-            UpdatePath();
         }
 
         /// <summary>
@@ -510,7 +502,6 @@ namespace PickMasterPP.GraphicDraw
         {
             Circ c = new Circ(m_X, m_Y, m_Radius, m_Rot);
             c.m_radiuspoint = m_radiuspoint;
-            c.UpdatePath();
             return c;
         }
     }
