@@ -41,10 +41,13 @@ namespace PickMasterPP.LayoutCalculator
             // tolerance lets an exact fit survive floating-point error.
             int maxFitY = (int)((borderSize.v + itemMargin.v) / (Shape.Size.y + itemMargin.v) + ToleraseForBlock);
 
+            // In the vertical pass the item is rotated, so its y size and v margin run along the
+            // pallet's u axis.
+            int turnedFitX = (int)((borderSize.u + itemMargin.v) / (Shape.Size.y + itemMargin.v) + ToleraseForBlock);
+            int turnedFitY = (int)((borderSize.v + itemMargin.u) / (Shape.Size.x + itemMargin.u) + ToleraseForBlock);
+
             // if item larger than boarder, then automatically fits one item in center, continue next rotation
-            if ((maxFitX == 0 || maxFitY == 0)
-                && ((int)((borderSize.u + itemMargin.v) / (Shape.Size.y + itemMargin.v) + ToleraseForBlock) == 0
-                    || (int)((borderSize.v + itemMargin.u) / (Shape.Size.x + itemMargin.u) + ToleraseForBlock) == 0))
+            if ((maxFitX == 0 || maxFitY == 0) && (turnedFitX == 0 || turnedFitY == 0))
             {
                 // An item larger than the border in both orientations still gets one centred item
                 // per orientation, so the caller never receives an empty dictionary here. One that
@@ -102,10 +105,8 @@ namespace PickMasterPP.LayoutCalculator
 
             #region Vertical layout, along the Y, layout with X X Y, Y, X
             // generate possible layout combination           
-            maxFitX = (int)((borderSize.u + itemMargin.v) / (Shape.Size.y + itemMargin.v) + ToleraseForBlock);
-            // In the vertical pass the item is rotated, so its y size and v margin run along the
-            // pallet's u axis.
-            maxFitY = (int)((borderSize.v + itemMargin.u) / (Shape.Size.x + itemMargin.u) + ToleraseForBlock);
+            maxFitX = turnedFitX;
+            maxFitY = turnedFitY;
             for (int i = 1; i <= maxFitX; i++)
             {
                 for (int j = 1; j <= maxFitY; j++)
