@@ -211,13 +211,13 @@ namespace PickMasterPP.GraphicDraw
         /// </summary>
         public override void UpdateData(BaseShape bShape, int MinValue)
         {
-            Cylinder BoxObject = bShape as Cylinder;
-            if (null != BoxObject)
+            Cylinder CylinderObject = bShape as Cylinder;
+            if (null != CylinderObject)
             {
-                if (Math.Abs(BoxObject.Left - this.Left) > MinValue || Math.Abs(BoxObject.Top - this.Top) > MinValue)
+                if (Math.Abs(CylinderObject.Left - this.Left) > MinValue || Math.Abs(CylinderObject.Top - this.Top) > MinValue)
                 {
-                    this.CurrentCirc.X = BoxObject.CurrentCirc.X;
-                    this.CurrentCirc.Y = BoxObject.CurrentCirc.Y;
+                    this.CurrentCirc.X = CylinderObject.CurrentCirc.X;
+                    this.CurrentCirc.Y = CylinderObject.CurrentCirc.Y;
                 }
                 this.CurrentCirc.UpdatePath();
             }
@@ -298,7 +298,7 @@ namespace PickMasterPP.GraphicDraw
             base.Clone();
             // Built with zero size, then the cloned circle replaces it; order, item, acceptance,
             // angle, height and pattern base are copied.
-            Cylinder pBox = new Cylinder(
+            Cylinder pCylinder = new Cylinder(
                 Item,
                 0, 0, 0, 0, Order
                 )
@@ -308,7 +308,7 @@ namespace PickMasterPP.GraphicDraw
                 m_currentCirc = m_currentCirc.Clone(),
                 PatternBase = PatternBase
             };
-            return pBox;
+            return pCylinder;
         }
     }
 }

@@ -278,8 +278,8 @@ namespace PickMasterPP.GraphicDraw
                 g.FillPath(DrawingFactor.TriangleBrush, m_TrianglePath);
             }
 
-            PointF[] p2 = new PointF[] { m_p0, m_p1, m_p2, m_p3 };
-            g.DrawPolygon(BorderPen, p2);
+            PointF[] corners = new PointF[] { m_p0, m_p1, m_p2, m_p3 };
+            g.DrawPolygon(BorderPen, corners);
 
             for(int i = 0; i < FacingLines.Count; i ++)
                 g.DrawLine(DrawingFactor.FacingPen, FacingLines[i].startPoint, FacingLines[i].endPoint);
@@ -489,28 +489,28 @@ namespace PickMasterPP.GraphicDraw
         /// </summary>
         public void UpdateNameStringSize(string s, Graphics g)
         {
-            int OrdSize = 200;
+            int NameSize = 200;
             double PortionLimt = 0.9;
             
             // The font is stored in the shared DrawingFactor.WordFont. Each call therefore changes
             // the font used by every later draw until it is set again.
             DrawingFactor.WordFont.Dispose();
-            DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, OrdSize - 1);
-            SizeF OrderStringSize = g.MeasureString(s, DrawingFactor.WordFont);
+            DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, NameSize - 1);
+            SizeF NameStringSize = g.MeasureString(s, DrawingFactor.WordFont);
             double FieldWidth = Math.Min(BasicMath.PointDistance(m_p0, m_p1), BasicMath.PointDistance(m_p0, m_p3));
             double FieldHeight = FieldWidth / 3;
 
-            while (OrderStringSize.Width > FieldWidth * PortionLimt || OrderStringSize.Height > FieldHeight * PortionLimt)
+            while (NameStringSize.Width > FieldWidth * PortionLimt || NameStringSize.Height > FieldHeight * PortionLimt)
             {
-                OrdSize--;
-                // The last font created is 7 pt, from OrdSize 8. If text does not fit even then,
+                NameSize--;
+                // The last font created is 7 pt, from NameSize 8. If text does not fit even then,
                 // it is drawn at 7 pt anyway.
-                if (OrdSize == 7) break;
+                if (NameSize == 7) break;
                 DrawingFactor.WordFont.Dispose();
-                DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, OrdSize - 1);
-                OrderStringSize = g.MeasureString(s, DrawingFactor.WordFont);
+                DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, NameSize - 1);
+                NameStringSize = g.MeasureString(s, DrawingFactor.WordFont);
             }
-            m_NameStringSize = OrderStringSize;
+            m_NameStringSize = NameStringSize;
         }
         /// <summary>
         /// Same search as for the name, but the text must fit within 30% of the shorter side on
@@ -518,24 +518,24 @@ namespace PickMasterPP.GraphicDraw
         /// </summary>
         public void UpdateOrderStringSize(string s, Graphics g) // resizing the order character
         {
-            int NameSize = 200;
+            int OrdSize = 200;
             double PortionLimt = 0.3;
 
             DrawingFactor.WordFont.Dispose();
-            DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, NameSize-1);
-            SizeF NameStringSize = g.MeasureString(s, DrawingFactor.WordFont);
+            DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, OrdSize-1);
+            SizeF OrderStringSize = g.MeasureString(s, DrawingFactor.WordFont);
             double FieldWidth = Math.Min(BasicMath.PointDistance(m_p0, m_p1), BasicMath.PointDistance(m_p0, m_p3));
             double FieldHeight = FieldWidth;
         
-            while (NameStringSize.Width > FieldWidth * PortionLimt || NameStringSize.Height > FieldHeight * PortionLimt)
+            while (OrderStringSize.Width > FieldWidth * PortionLimt || OrderStringSize.Height > FieldHeight * PortionLimt)
             {
-                NameSize--;
-                if (NameSize == 7) break;
+                OrdSize--;
+                if (OrdSize == 7) break;
                 DrawingFactor.WordFont.Dispose();
-                DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, NameSize - 1);
-                NameStringSize = g.MeasureString(s, DrawingFactor.WordFont);
+                DrawingFactor.WordFont = new Font(FontFamily.GenericSansSerif, OrdSize - 1);
+                OrderStringSize = g.MeasureString(s, DrawingFactor.WordFont);
             }
-            m_OrderStringSize = NameStringSize;
+            m_OrderStringSize = OrderStringSize;
         }
 
         private SizeF GetRectofAString(Graphics g, string v, Font f)

@@ -10,7 +10,7 @@ using System.ComponentModel;
 
 namespace PickMasterPP.GraphicDraw {
 	public class TwoDDrawingControl : UserControl {
-		double Rad = 1;
+		double m_zoom = 1;
 
 		#region private fields
 
@@ -69,7 +69,7 @@ namespace PickMasterPP.GraphicDraw {
 
 		/// <summary>
 		/// Scale is applied before the translations, so the translations are given in unscaled
-		/// millimetre units and are divided by Rad. The resulting transform is kept in
+		/// millimetre units and are divided by m_zoom. The resulting transform is kept in
 		/// convertMatrix so mouse handlers can map screen pixels back to layout millimetres.
 		/// </summary>
 		void PaintDraw(Graphics g, int width, int height) {
@@ -77,11 +77,11 @@ namespace PickMasterPP.GraphicDraw {
 				return;
 			}
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighSpeed;
-			g.ScaleTransform((float)Rad, (float)Rad);
+			g.ScaleTransform((float)m_zoom, (float)m_zoom);
 			if (m_origoInCenter) {
-				g.TranslateTransform((float)(width / Rad / 2), (float)(-height / Rad / 2));
+				g.TranslateTransform((float)(width / m_zoom / 2), (float)(-height / m_zoom / 2));
 			}
-			PointF centerScreenPoint = new PointF((float)(width / Rad)/2, (float)(height / Rad / 2));
+			PointF centerScreenPoint = new PointF((float)(width / m_zoom)/2, (float)(height / m_zoom / 2));
 			// Layout coordinates are in metres and shapes are in millimetres, hence the factor
 			// 1000. This shift puts the container centre at the middle of the control.
 			PointF translatePoint1 = new PointF(centerScreenPoint.X - CurrentLayout.ContainerCenterPoint().X*1000, centerScreenPoint.Y - CurrentLayout.ContainerCenterPoint().Y*1000);
@@ -179,10 +179,10 @@ namespace PickMasterPP.GraphicDraw {
 
 			}
 			// Auto zoom fits the pattern base into the control with a 10% margin. Example:
-			// PatternBase 1.2 m wide in a 606 px control gives a ratio of 1200/600 = 2, so Rad =
+			// PatternBase 1.2 m wide in a 606 px control gives a ratio of 1200/600 = 2, so m_zoom =
 			// 0.5 * 0.9 = 0.45.
-			Rad = CalRatio(Width, Height);//auto zoom
-			Rad = (1 / Rad) * 9 / 10;
+			m_zoom = CalRatio(Width, Height);//auto zoom
+			m_zoom = (1 / m_zoom) * 9 / 10;
 		}
 
 		/// <summary>
@@ -298,31 +298,31 @@ namespace PickMasterPP.GraphicDraw {
 				return;
 			}
 
-			// The pixel delta since the last move is divided by Rad to convert it to millimetres.
-			// Example: 9 px at Rad 0.45 gives a 20 mm move.
+			// The pixel delta since the last move is divided by m_zoom to convert it to millimetres.
+			// Example: 9 px at m_zoom 0.45 gives a 20 mm move.
 			PointF ptRel = new PointF(e.X - m_currentMousePoint.X, e.Y - m_currentMousePoint.Y);
-			PointF ptRel2 = new PointF((float)(ptRel.X / Rad), (float)(ptRel.Y / Rad));
+			PointF ptRelMm = new PointF((float)(ptRel.X / m_zoom), (float)(ptRel.Y / m_zoom));
 			// Only the copies move during a drag; the real shapes change on mouse up.
 			for (int i = 0; i < m_currentSelectShapeCopy.Count; i++) {
-				m_currentSelectShapeCopy[i].Offset(ptRel2);
+				m_currentSelectShapeCopy[i].Offset(ptRelMm);
 			}
 			if (IsScopeSelcet == true) {
 				PointF tempMinPoint = new PointF();
 
 				PointF currentMousePoint = new PointF(e.X, e.Y);
-				PointF scopeMousePoint = new PointF(0, 0);
+				PointF scopeCurrentPoint = new PointF(0, 0);
 				PointF[] transformedPoint = { currentMousePoint };
 				convertMatrix.Invert();
 				convertMatrix.TransformPoints(transformedPoint);
 				convertMatrix.Invert();
-				scopeMousePoint = transformedPoint[0];
+				scopeCurrentPoint = transformedPoint[0];
 
 				// Movements within 3 px of the press point do not change the rubber-band
 				// selection, so a plain click keeps the selection made on mouse down.
 				if (Math.Abs(e.X - m_mouseDownPoint.X) > 3 || Math.Abs(e.Y - m_mouseDownPoint.Y) > 3) {
-					tempMinPoint.X = (float)Math.Min(scopeMousePoint.X, ScopeMousePoint.X);
-					tempMinPoint.Y = (float)Math.Min(scopeMousePoint.Y, ScopeMousePoint.Y);
-					ScopeRect = new RectangleF(tempMinPoint, new SizeF((float)Math.Abs(scopeMousePoint.X - ScopeMousePoint.X), (float)Math.Abs(scopeMousePoint.Y - ScopeMousePoint.Y)));
+					tempMinPoint.X = (float)Math.Min(scopeCurrentPoint.X, ScopeMousePoint.X);
+					tempMinPoint.Y = (float)Math.Min(scopeCurrentPoint.Y, ScopeMousePoint.Y);
+					ScopeRect = new RectangleF(tempMinPoint, new SizeF((float)Math.Abs(scopeCurrentPoint.X - ScopeMousePoint.X), (float)Math.Abs(scopeCurrentPoint.Y - ScopeMousePoint.Y)));
 					// Rubber-band selection replaces the selection: shapes outside the rectangle
 					// are deselected.
 					for (int i = 0; i < m_allShapes.Count; i++) {
@@ -344,9 +344,9 @@ namespace PickMasterPP.GraphicDraw {
 		/// </summary>
 		private void TwoDDrawingControl_MouseWheel(object sender, MouseEventArgs e) {
 			if (e.Delta > 0) {
-				Rad *= 105.0 / 100;
+				m_zoom *= 105.0 / 100;
 			} else {
-				Rad /= 105.0 / 100;
+				m_zoom /= 105.0 / 100;
 			}
 
 			this.Invalidate();
@@ -527,14 +527,14 @@ namespace PickMasterPP.GraphicDraw {
 				// With Ctrl held, the topmost hit becomes selected and is made the reference
 				// shape; existing selections are kept. Ctrl-click adds shapes but never removes
 				// them.
-				bool isSecondSelected = false;
+				bool found = false;
 				for (int i = m_allShapes.Count - 1; i >= 0; i--) {
 					if (m_allShapes[i].IsSelect == false) {
 						if (m_allShapes[i].PointInShape(ps[0].X, ps[0].Y)) {
-							if (isSecondSelected == false) {
+							if (found == false) {
 								m_allShapes[i].IsSelect = true;
 								m_allShapes[i].IsRefSelect = true;
-								isSecondSelected = true;
+								found = true;
 							} else {
 								m_allShapes[i].IsRefSelect = false;
 							}
@@ -544,10 +544,10 @@ namespace PickMasterPP.GraphicDraw {
 					} else {// if shape is selected
 						m_allShapes[i].IsRefSelect = false;
 						if (m_allShapes[i].PointInShape(ps[0].X, ps[0].Y)) {
-							if (isSecondSelected == false) {
+							if (found == false) {
 								m_allShapes[i].IsSelect = true;
 								m_allShapes[i].IsRefSelect = true;
-								isSecondSelected = true;
+								found = true;
 							} else {
 								m_allShapes[i].IsSelect = true;
 								m_allShapes[i].IsRefSelect = false;
@@ -709,16 +709,16 @@ namespace PickMasterPP.GraphicDraw {
 		/// container, x = 1200 is outside but y = 1200 is inside a square container.
 		/// </summary>
 		private bool IsInside(float x, float y) {// check if point outside boundary or not
-			float width1 = m_currentContainerShape.Size.Width * 1000;
-			float length1 = m_currentContainerShape.Size.Height * 1000;
-			bool rt = true;
-			if (x < 0 || x >= width1) {
-				rt = false;
+			float containerWidth = m_currentContainerShape.Size.Width * 1000;
+			float containerLength = m_currentContainerShape.Size.Height * 1000;
+			bool inside = true;
+			if (x < 0 || x >= containerWidth) {
+				inside = false;
 			}
-			if (y < 0 || y > length1) {
-				rt = false;
+			if (y < 0 || y > containerLength) {
+				inside = false;
 			}
-			return rt;
+			return inside;
 		}
 
 		/// <summary>
@@ -1792,32 +1792,32 @@ namespace PickMasterPP.GraphicDraw {
 		void DrawFrame(Graphics g) {
 			if (this.m_currentContainerShape == null) return;
 			// The axis arrows are one third of the shorter container side long. Label offsets
-			// divided by Rad keep them at a constant pixel distance at any zoom.
-			PointF xpoint = new PointF(m_currentContainerShape.LocPoint.X, m_currentContainerShape.LocPoint.Y),
-				xpoint_1 = new PointF((float)(xpoint.X + 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000), xpoint.Y),
-				ypoint = new PointF(xpoint.X, (float)(xpoint.Y + 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000)),
-				tmpoint = new PointF((float)(xpoint_1.X + 5 / Rad), (float)(xpoint_1.Y + 10 / Rad)),
-				ypoint1 = new PointF((float)(ypoint.X - 5 / Rad), (float)(ypoint.Y + 15 / Rad));
-			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref xpoint);
-			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref xpoint_1);
-			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref ypoint);
-			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref tmpoint);
-			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref ypoint1);
+			// divided by m_zoom keep them at a constant pixel distance at any zoom.
+			PointF origin = new PointF(m_currentContainerShape.LocPoint.X, m_currentContainerShape.LocPoint.Y),
+				xAxisEnd = new PointF((float)(origin.X + 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000), origin.Y),
+				yAxisEnd = new PointF(origin.X, (float)(origin.Y + 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000)),
+				xLabelPoint = new PointF((float)(xAxisEnd.X + 5 / m_zoom), (float)(xAxisEnd.Y + 10 / m_zoom)),
+				yLabelPoint = new PointF((float)(yAxisEnd.X - 5 / m_zoom), (float)(yAxisEnd.Y + 15 / m_zoom));
+			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref origin);
+			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref xAxisEnd);
+			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref yAxisEnd);
+			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref xLabelPoint);
+			BasicMath.YFlipPoint(m_currentContainerShape.Size, ref yLabelPoint);
 
-			g.DrawLine(DrawingFactor.FramePen, xpoint, xpoint_1);
-			g.DrawLine(DrawingFactor.FramePen, xpoint, ypoint);
+			g.DrawLine(DrawingFactor.FramePen, origin, xAxisEnd);
+			g.DrawLine(DrawingFactor.FramePen, origin, yAxisEnd);
 
-			// Font size is divided by Rad so labels stay the same size on screen. A minimum of 1
+			// Font size is divided by m_zoom so labels stay the same size on screen. A minimum of 1
 			// keeps it valid when zoomed far in.
-			float fsize = (float)(10 / Rad);
+			float fsize = (float)(10 / m_zoom);
 			if (fsize <= 1) {
 				fsize = 1;
 			}
 			m_frameFont?.Dispose();
 			m_frameFont = new Font(FontFamily.GenericSansSerif, fsize);
 			try {
-				g.DrawString("X", m_frameFont, DrawingFactor.ContainerBrush, tmpoint);
-				g.DrawString("Y", m_frameFont, DrawingFactor.ContainerBrush, ypoint1);
+				g.DrawString("X", m_frameFont, DrawingFactor.ContainerBrush, xLabelPoint);
+				g.DrawString("Y", m_frameFont, DrawingFactor.ContainerBrush, yLabelPoint);
 			} catch {
 			}
 
@@ -1825,29 +1825,29 @@ namespace PickMasterPP.GraphicDraw {
 
 				// The TCP cross is drawn at the container centre plus the TCP offset in
 				// millimetres, with axes turned by TCPAngleOffset in radians.
-				PointF xpoint2 = new PointF(m_currentContainerShape.LocPoint.X + 1000*m_currentContainerShape.Size.Width / 2 + 1000*(float)TCPXOffset, m_currentContainerShape.LocPoint.Y + 1000*m_currentContainerShape.Size.Height / 2 + 1000*(float)TCPYOffset),
-						xpoint_2 = new PointF((float)(xpoint2.X + 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000 * Math.Cos(TCPAngleOffset)), (float)(xpoint2.Y + 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000 * Math.Sin(TCPAngleOffset))),
-						ypoint2 = new PointF((float)(xpoint2.X - 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000 * Math.Sin(-TCPAngleOffset)), (float)(xpoint2.Y - 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000 * Math.Cos(-TCPAngleOffset))),
-						tmpoint2 = new PointF((float)(xpoint_2.X + 5 / Rad), (float)(xpoint_2.Y + 10 / Rad)),
-						ypoint_2 = new PointF((float)(ypoint2.X - 5 / Rad), (float)(ypoint2.Y - 15 / Rad));
-				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref xpoint2);
-				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref xpoint_2);
-				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref ypoint2);
-				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref tmpoint2);
-				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref ypoint_2);
+				PointF tcpOrigin = new PointF(m_currentContainerShape.LocPoint.X + 1000*m_currentContainerShape.Size.Width / 2 + 1000*(float)TCPXOffset, m_currentContainerShape.LocPoint.Y + 1000*m_currentContainerShape.Size.Height / 2 + 1000*(float)TCPYOffset),
+						tcpXAxisEnd = new PointF((float)(tcpOrigin.X + 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000 * Math.Cos(TCPAngleOffset)), (float)(tcpOrigin.Y + 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000 * Math.Sin(TCPAngleOffset))),
+						tcpYAxisEnd = new PointF((float)(tcpOrigin.X - 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000 * Math.Sin(-TCPAngleOffset)), (float)(tcpOrigin.Y - 0.33 * Math.Min(m_currentContainerShape.Size.Width, m_currentContainerShape.Size.Height) * 1000 * Math.Cos(-TCPAngleOffset))),
+						tcpXLabelPoint = new PointF((float)(tcpXAxisEnd.X + 5 / m_zoom), (float)(tcpXAxisEnd.Y + 10 / m_zoom)),
+						tcpYLabelPoint = new PointF((float)(tcpYAxisEnd.X - 5 / m_zoom), (float)(tcpYAxisEnd.Y - 15 / m_zoom));
+				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref tcpOrigin);
+				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref tcpXAxisEnd);
+				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref tcpYAxisEnd);
+				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref tcpXLabelPoint);
+				BasicMath.YFlipPoint(m_currentContainerShape.Size, ref tcpYLabelPoint);
 
-				g.DrawLine(DrawingFactor.FramePen, xpoint2, xpoint_2);
-				g.DrawLine(DrawingFactor.FramePen, xpoint2, ypoint2);
+				g.DrawLine(DrawingFactor.FramePen, tcpOrigin, tcpXAxisEnd);
+				g.DrawLine(DrawingFactor.FramePen, tcpOrigin, tcpYAxisEnd);
 
-				float fsize2 = (float)(15 / Rad);
+				float fsize2 = (float)(15 / m_zoom);
 				if (fsize2 <= 1) {
 					fsize2 = 1;
 				}
 				m_frameFont?.Dispose();
 				m_frameFont = new Font(FontFamily.GenericSansSerif, fsize2);
 				try {
-					g.DrawString("TCP x", m_frameFont, DrawingFactor.ContainerBrush, tmpoint2);
-					g.DrawString("TCP y", m_frameFont, DrawingFactor.ContainerBrush, ypoint_2);
+					g.DrawString("TCP x", m_frameFont, DrawingFactor.ContainerBrush, tcpXLabelPoint);
+					g.DrawString("TCP y", m_frameFont, DrawingFactor.ContainerBrush, tcpYLabelPoint);
 				} catch {
 				}
 			}
@@ -2052,23 +2052,23 @@ namespace PickMasterPP.GraphicDraw {
 				newItemA.Accepted = m_allShapes[i].Accepted;
 				if (m_allShapes[i] is IHasRect) {
 					Rect r = (m_allShapes[i] as IHasRect).CurrentRect;
-					PointF point1 = r.p0;
-					PointF point2 = r.p1;
-					PointF point3 = r.p2;
-					PointF point4 = r.p3;
-					BasicMath.YFlipPoint(patternBaseScreen, ref point1);
-					BasicMath.YFlipPoint(patternBaseScreen, ref point2);
-					BasicMath.YFlipPoint(patternBaseScreen, ref point3);
-					BasicMath.YFlipPoint(patternBaseScreen, ref point4);
+					PointF p0 = r.p0;
+					PointF p1 = r.p1;
+					PointF p2 = r.p2;
+					PointF p3 = r.p3;
+					BasicMath.YFlipPoint(patternBaseScreen, ref p0);
+					BasicMath.YFlipPoint(patternBaseScreen, ref p1);
+					BasicMath.YFlipPoint(patternBaseScreen, ref p2);
+					BasicMath.YFlipPoint(patternBaseScreen, ref p3);
 
 					// The angle is negated back to the layout's sign convention and stored in
 					// radians.
 					newItemA.Rot = -Helper.ConvertFromAngleToRad(m_allShapes[i].RotAngle);
 					
-					newItemA.P0 = new Vector3(point1.X / (double)1000, point1.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
-					newItemA.P1 = new Vector3(point2.X / (double)1000, point2.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
-					newItemA.P2 = new Vector3(point3.X / (double)1000, point3.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
-				    newItemA.P3 = new Vector3(point4.X / (double)1000, point4.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
+					newItemA.P0 = new Vector3(p0.X / (double)1000, p0.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
+					newItemA.P1 = new Vector3(p1.X / (double)1000, p1.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
+					newItemA.P2 = new Vector3(p2.X / (double)1000, p2.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
+				    newItemA.P3 = new Vector3(p3.X / (double)1000, p3.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
 					// P1 to P3 are written above and then recomputed from P0.
 					newItemA.UpdatePointsByP0();
 				} else if (m_allShapes[i] is IHasCirc) {
@@ -2090,9 +2090,9 @@ namespace PickMasterPP.GraphicDraw {
 		/// </summary>
 		public void RotSelectPlaceGroup(int val) {
 			if (val > 0) {
-				Rad *= 105.0 / 100;
+				m_zoom *= 105.0 / 100;
 			} else {
-				Rad /= 105.0 / 100;
+				m_zoom /= 105.0 / 100;
 			}
 			this.Invalidate();
 		}

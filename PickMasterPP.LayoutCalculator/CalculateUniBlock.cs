@@ -142,7 +142,7 @@ namespace PickMasterPP.LayoutCalculator
         public override List<ItemAreaCollection> CalculateWithInnerBondary(ItemArea shape, Vector2 szLayout,
             Vector2 Margin, Vector2 szInnerBound)
         {
-            BlockArea Horizontal = new BlockArea();
+            BlockArea blockArea = new BlockArea();
 
             ItemAreaCollection itemAreaCollection = new ItemAreaCollection();
 
@@ -162,33 +162,33 @@ namespace PickMasterPP.LayoutCalculator
             }
 
             //horizontal alignment
-            Horizontal.alignment = BoxAlignment.X;
+            blockArea.alignment = BoxAlignment.X;
             // The tolerance lets an exact fit survive floating-point error, e.g. 599.9999 / 200 +
             // 0.001 still truncates to 3.
-            Horizontal.nrOfBlocksInX = (int)(szInnerBound.u / sizeShape.x + ToleraseForBlock);
-            Horizontal.nrOfBlocksInY = (int)(szInnerBound.v / sizeShape.y + ToleraseForBlock);
+            blockArea.nrOfBlocksInX = (int)(szInnerBound.u / sizeShape.x + ToleraseForBlock);
+            blockArea.nrOfBlocksInY = (int)(szInnerBound.v / sizeShape.y + ToleraseForBlock);
 
-            if (Horizontal.nrOfBlocksInX > 0 && Horizontal.nrOfBlocksInY > 0)
+            if (blockArea.nrOfBlocksInX > 0 && blockArea.nrOfBlocksInY > 0)
             {
                 itemAreaCollection = new ItemAreaCollection();
                 // Item margins are ignored here; items are packed edge to edge and centred on the
                 // whole layout.
-                offX = (szLayout.u - (Horizontal.nrOfBlocksInX * sizeShape.x)) / 2;
-                offY = (szLayout.v - (Horizontal.nrOfBlocksInY * sizeShape.y)) / 2;
-                this.AddBlockPosition(itemAreaCollection, Horizontal, offX, offY);
+                offX = (szLayout.u - (blockArea.nrOfBlocksInX * sizeShape.x)) / 2;
+                offY = (szLayout.v - (blockArea.nrOfBlocksInY * sizeShape.y)) / 2;
+                this.AddBlockPosition(itemAreaCollection, blockArea, offX, offY);
                 listPossibleLayouts.Add(itemAreaCollection);
             }
             //vertical alignment
-            Horizontal.alignment = BoxAlignment.Y;
-            Horizontal.nrOfBlocksInX = (int)(szInnerBound.u / sizeShape.y + ToleraseForBlock);
-            Horizontal.nrOfBlocksInY = (int)(szInnerBound.v / sizeShape.x + ToleraseForBlock);
+            blockArea.alignment = BoxAlignment.Y;
+            blockArea.nrOfBlocksInX = (int)(szInnerBound.u / sizeShape.y + ToleraseForBlock);
+            blockArea.nrOfBlocksInY = (int)(szInnerBound.v / sizeShape.x + ToleraseForBlock);
 
-            if (Horizontal.nrOfBlocksInX > 0 && Horizontal.nrOfBlocksInY > 0)
+            if (blockArea.nrOfBlocksInX > 0 && blockArea.nrOfBlocksInY > 0)
             {
                 itemAreaCollection = new ItemAreaCollection();
-                offX = (szLayout.u - (Horizontal.nrOfBlocksInX * sizeShape.y)) / 2;
-                offY = (szLayout.v - (Horizontal.nrOfBlocksInY * sizeShape.x)) / 2;
-                this.AddBlockPosition(itemAreaCollection, Horizontal, offX, offY);
+                offX = (szLayout.u - (blockArea.nrOfBlocksInX * sizeShape.y)) / 2;
+                offY = (szLayout.v - (blockArea.nrOfBlocksInY * sizeShape.x)) / 2;
+                this.AddBlockPosition(itemAreaCollection, blockArea, offX, offY);
                 listPossibleLayouts.Add(itemAreaCollection);
             }
 

@@ -322,7 +322,7 @@ namespace PickMasterSimulation.Modeling
             if (gcGroup == null)
                 return new SmartComponent[0];
 
-            var alConveyors = new List<SmartComponent>();
+            var alComponents = new List<SmartComponent>();
 
             var curParents = new Queue<GraphicComponentCollection>();
             curParents.Enqueue(gcGroup.GraphicComponents);
@@ -333,15 +333,15 @@ namespace PickMasterSimulation.Modeling
                 {
                     // A component matches on either the custom or the built-in type name.
                     if (GetTypeName(gc as SmartComponent) == scType)
-                        alConveyors.Add((SmartComponent)gc);
+                        alComponents.Add((SmartComponent)gc);
                     else if (GetBuiltInTypeName(gc as SmartComponent) == scType)
-                        alConveyors.Add((SmartComponent)gc);
+                        alComponents.Add((SmartComponent)gc);
                     else if (gc is IHasGraphicComponents)
                         curParents.Enqueue(((IHasGraphicComponents)gc).GraphicComponents);
                 }
             }
 
-            return alConveyors.ToArray();
+            return alComponents.ToArray();
         }
 
         /// <summary>

@@ -22,39 +22,39 @@ namespace PickMasterSimulation.Modeling
         }
 
         /// <summary>
-        /// The parameter is named scProject but these accessors read the job's own Password,
-        /// Project and UserName properties, and the cast throws if the value is not a string.
+        /// These accessors read the job's own Password, Project and UserName properties, and the
+        /// cast throws if the value is not a string.
         /// </summary>
-        public static string GetPassword(SmartComponent scProject)
+        public static string GetPassword(SmartComponent scJob)
         {
-            return (string)scProject.Properties["Password"].Value;
+            return (string)scJob.Properties["Password"].Value;
         }
-        public static string GetProject(SmartComponent scProject)
+        public static string GetProject(SmartComponent scJob)
         {
-            return (string)scProject.Properties["Project"].Value;
-        }
-
-        public static string GetUserName(SmartComponent scProject)
-        {
-            return (string)scProject.Properties["UserName"].Value;
+            return (string)scJob.Properties["Project"].Value;
         }
 
-        public static void SetPassword(SmartComponent scProject, string password)
+        public static string GetUserName(SmartComponent scJob)
         {
-            scProject.Properties["Password"].Value = password;
+            return (string)scJob.Properties["UserName"].Value;
         }
 
-        public static void SetProject(SmartComponent scProject, string projectPath)
+        public static void SetPassword(SmartComponent scJob, string password)
         {
-            scProject.Properties["Project"].Value = projectPath;
+            scJob.Properties["Password"].Value = password;
         }
 
-        public static void SetUserName(SmartComponent scProject, string userName)
+        public static void SetProject(SmartComponent scJob, string projectPath)
         {
-            scProject.Properties["UserName"].Value = userName;
+            scJob.Properties["Project"].Value = projectPath;
         }
 
-        public override void OnPropertyValueChanged(ABB.Robotics.RobotStudio.Stations.SmartComponent scProject, ABB.Robotics.RobotStudio.Stations.DynamicProperty changedProperty, object oldValue)
+        public static void SetUserName(SmartComponent scJob, string userName)
+        {
+            scJob.Properties["UserName"].Value = userName;
+        }
+
+        public override void OnPropertyValueChanged(ABB.Robotics.RobotStudio.Stations.SmartComponent scJob, ABB.Robotics.RobotStudio.Stations.DynamicProperty changedProperty, object oldValue)
         {
             // Other property changes are ignored; while the simulation is stopped, toggling
             // Enabled starts or stops nothing.
@@ -65,19 +65,19 @@ namespace PickMasterSimulation.Modeling
                 {
                     if ((bool)changedProperty.Value)
                     {
-                        StartJob(scProject);
+                        StartJob(scJob);
                     }
                     else
                     {
-                        StopJob(scProject);
+                        StopJob(scJob);
                     }
                 }
             }
         }
 
-        public override SimulationActorState QuerySimulationState(SmartComponent scProject)
+        public override SimulationActorState QuerySimulationState(SmartComponent scJob)
         {
-            if (!GetEnabled(scProject))
+            if (!GetEnabled(scJob))
             {
                 return SimulationActorState.NoRefresh;
             }
@@ -87,9 +87,9 @@ namespace PickMasterSimulation.Modeling
 
         //INTERNAL
 
-        internal static bool GetEnabled(SmartComponent scProject)
+        internal static bool GetEnabled(SmartComponent scJob)
         {
-            return (bool)scProject.Properties["Enabled"].Value;
+            return (bool)scJob.Properties["Enabled"].Value;
         }
 
         internal static SmartComponent[] GetItemGenerators(SmartComponent scJob)
@@ -99,11 +99,11 @@ namespace PickMasterSimulation.Modeling
                 .ToArray();
         }
 
-        static void StartJob(SmartComponent scProject)
+        static void StartJob(SmartComponent scJob)
         {
         }
 
-        static void StopJob(SmartComponent scProject)
+        static void StopJob(SmartComponent scJob)
         {
         }
     }

@@ -275,7 +275,7 @@ namespace PickMasterSimulation.Modeling
 
             // Captured before reparenting, because afterwards the item's transform is relative to
             // the tool.
-            var itemDistToGlobalOrigin = item.Item.Transform.GlobalMatrix;
+            var itemGlobalMatrix = item.Item.Transform.GlobalMatrix;
 
             ChangeParent(item.Item, scTool);
 
@@ -285,7 +285,7 @@ namespace PickMasterSimulation.Modeling
             // spin when it is gripped.
             item.Item.Transform.Matrix = new Matrix4(
                 (attachMatrix * item.OffsetPosition.Inverse()).Translation,
-                ((scTool.Transform.GlobalMatrix).Inverse() * itemDistToGlobalOrigin).EulerZYX);
+                ((scTool.Transform.GlobalMatrix).Inverse() * itemGlobalMatrix).EulerZYX);
         }
 
         private void TryRelease(SmartComponent scTool)

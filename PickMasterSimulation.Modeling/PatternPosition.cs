@@ -42,7 +42,7 @@ namespace PickMasterSimulation.Modeling
         {
             // Invariant culture makes '.' the decimal mark regardless of the machine's locale,
             // matching ToString.
-            var en_US = CultureInfo.InvariantCulture;
+            var invariantCulture = CultureInfo.InvariantCulture;
             NumberStyles floatFmt = NumberStyles.Float;
 
             int c = 0;
@@ -50,14 +50,14 @@ namespace PickMasterSimulation.Modeling
             // elements throws; Order is not stored and stays 0.
             string[] elements = positionString.Split(ElementSeparator.ToCharArray());
             this.Location =
-                new Vector3(double.Parse(elements[c++], floatFmt, en_US),
-                            double.Parse(elements[c++], floatFmt, en_US),
-                            double.Parse(elements[c++], floatFmt, en_US));
+                new Vector3(double.Parse(elements[c++], floatFmt, invariantCulture),
+                            double.Parse(elements[c++], floatFmt, invariantCulture),
+                            double.Parse(elements[c++], floatFmt, invariantCulture));
             this.Orientation =
-                new Vector3(double.Parse(elements[c++], floatFmt, en_US),
-                            double.Parse(elements[c++], floatFmt, en_US),
-                            double.Parse(elements[c++], floatFmt, en_US));
-            this.RotPosZ = double.Parse(elements[c++], floatFmt, en_US);
+                new Vector3(double.Parse(elements[c++], floatFmt, invariantCulture),
+                            double.Parse(elements[c++], floatFmt, invariantCulture),
+                            double.Parse(elements[c++], floatFmt, invariantCulture));
+            this.RotPosZ = double.Parse(elements[c++], floatFmt, invariantCulture);
         }
 
         /// <summary>
