@@ -240,8 +240,7 @@ namespace PickMasterPP.GraphicDraw
         {
             g.FillPath(FillBrush, m_path);
 
-            PointF[] p_array = this.m_points.ToArray();
-            g.DrawPolygon(BorderPen, p_array);
+            g.DrawPolygon(BorderPen, this.m_points.ToArray());
 
             // The direction mark runs from 70% of the radius out to the rim, e.g. radius 10 gives
             // a 3-unit tick.
@@ -419,7 +418,7 @@ namespace PickMasterPP.GraphicDraw
             // one.
             PointF pos = new PointF(
                 Left,
-                (float)Math.Min((Bottom + Top) / 2 - m_NameStringSize.Height - m_OrderStringSize.Height / 2,
+                Math.Min((Bottom + Top) / 2 - m_NameStringSize.Height - m_OrderStringSize.Height / 2,
                      Bottom - m_NameStringSize.Height)
                 );
             return pos;
@@ -431,7 +430,7 @@ namespace PickMasterPP.GraphicDraw
 
             UpdateOrderStringSize(s, g);
             PointF pos = new PointF(
-                (float)(Left + (Right - Left - m_OrderStringSize.Width) / 2),
+                Left + (Right - Left - m_OrderStringSize.Width) / 2,
                 (float)(Bottom + (Top - Bottom - m_OrderStringSize.Height) * Factor)
                 );
             return pos;
@@ -491,8 +490,7 @@ namespace PickMasterPP.GraphicDraw
 
         private SizeF GetCircofAString(Graphics g, string v, Font f)
         {
-            SizeF size = g.MeasureString(v, f);
-            return size;
+            return g.MeasureString(v, f);
         }
 
         /// <summary>

@@ -97,8 +97,8 @@ namespace PickMasterPP.GraphicDraw
             // Clear first, because this runs again whenever the shape changes and would otherwise
             // add the rectangles twice.
             Rects.Clear();
-            float w = (float)(Size.Width / 5); //1칸 넓이
-            float h = (float)(Size.Height / 9); //1칸 높이
+            float w = Size.Width / 5; //1칸 넓이
+            float h = Size.Height / 9; //1칸 높이
            
             // Columns 0, 2 and 4 are full height, while columns 1 and 3 hold one cell in rows 0, 4
             // and 8. For example, a 0.5 x 0.9 m container gives w = h = 0.1 m, so each cell is 100
@@ -178,8 +178,8 @@ namespace PickMasterPP.GraphicDraw
         {
             CalculateStringSize(s, g);
             PointF pt = new PointF();
-            pt.X = (float)(Left + ((Right - Left) - m_StringSize.Width) / 2);
-            pt.Y = (float)(Bottom + ((Top - Bottom) - m_StringSize.Height) / 2);
+            pt.X = Left + ((Right - Left) - m_StringSize.Width) / 2;
+            pt.Y = Bottom + ((Top - Bottom) - m_StringSize.Height) / 2;
             return pt;
         }
 
@@ -214,8 +214,7 @@ namespace PickMasterPP.GraphicDraw
 
         private SizeF GetRectofAString(Graphics g, string v, Font f)
         {
-            SizeF temp = g.MeasureString(v, f);
-            return temp;
+            return g.MeasureString(v, f);
         }
 
         public Rect CurrentRect

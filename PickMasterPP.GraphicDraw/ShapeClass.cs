@@ -169,10 +169,10 @@ namespace PickMasterPP.GraphicDraw
             if (m_TrianglePath == null) m_TrianglePath = new GraphicsPath();
             m_TrianglePath.Reset();
 
-            PointF pt1 = new PointF(m_p0.X + (float)((m_p1.X - m_p0.X) / 6), 
-                                    m_p0.Y + (float)((m_p1.Y - m_p0.Y) / 6));
-            PointF pt2 = new PointF(m_p0.X + (float)((m_p3.X - m_p0.X) / 6), 
-                                    m_p0.Y + (float)((m_p3.Y - m_p0.Y) / 6));
+            PointF pt1 = new PointF(m_p0.X + (m_p1.X - m_p0.X) / 6, 
+                                    m_p0.Y + (m_p1.Y - m_p0.Y) / 6);
+            PointF pt2 = new PointF(m_p0.X + (m_p3.X - m_p0.X) / 6, 
+                                    m_p0.Y + (m_p3.Y - m_p0.Y) / 6);
             m_TrianglePath.AddLine(m_p0, pt1);
             m_TrianglePath.AddLine(pt1, pt2);
             m_TrianglePath.AddLine(pt2, m_p0);
@@ -460,8 +460,8 @@ namespace PickMasterPP.GraphicDraw
             UpdateOrderStringSize(s, g);
             return new PointF
             {
-                X = (float)Left + (float)(((float)Right - (float)Left - (float)m_OrderStringSize.Width) * 0.5),
-                Y = (float)Bottom - (float)(((float)Bottom - (float)Top + (float)m_OrderStringSize.Height) * 0.5)
+                X = Left + (float)((Right - Left - m_OrderStringSize.Width) * 0.5),
+                Y = Bottom - (float)((Bottom - Top + m_OrderStringSize.Height) * 0.5)
             };
         }
 
@@ -476,9 +476,9 @@ namespace PickMasterPP.GraphicDraw
             UpdateNameStringSize(s, g);
             return new PointF
             {
-                X = (float)Left,
-                Y = (float)Math.Min((((float)Bottom + (float)Top) / 2 - (float)m_NameStringSize.Height - (float)m_OrderStringSize.Height / 2),
-                            ((float)Bottom - (float)m_NameStringSize.Height))
+                X = Left,
+                Y = Math.Min(((Bottom + Top) / 2 - m_NameStringSize.Height - m_OrderStringSize.Height / 2),
+                            (Bottom - m_NameStringSize.Height))
             };
         }
 

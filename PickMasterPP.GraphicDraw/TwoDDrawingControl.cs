@@ -107,9 +107,8 @@ namespace PickMasterPP.GraphicDraw {
 
 			for (int i = 0; i < CurrentLayout.ItemAreas.Count; i++) {
 				ItemArea item = CurrentLayout.ItemAreas[i];
-				eItemType type = item.Item.ItemType;
 
-				switch (type) {
+				switch (item.Item.ItemType) {
 					case eItemType.Box:
 					case eItemType.Nest:
 						Box box = new Box(item.Item, item.Order);
@@ -119,10 +118,10 @@ namespace PickMasterPP.GraphicDraw {
 						box.ItemMargin = new SizeF((float)item.Item.ItemMargin.x, (float)item.Item.ItemMargin.y);
 						// ItemArea points are in metres; shapes work in millimetres, so each
 						// coordinate is multiplied by 1000.
-						box.CurrentRect.p0 = new PointF((float)(item.P0.x * (double)1000), (float)(item.P0.y * (double)1000));
-						box.CurrentRect.p1 = new PointF((float)(item.P1.x * (double)1000), (float)(item.P1.y * (double)1000));
-						box.CurrentRect.p2 = new PointF((float)(item.P2.x * (double)1000), (float)(item.P2.y * (double)1000));
-						box.CurrentRect.p3 = new PointF((float)(item.P3.x * (double)1000), (float)(item.P3.y * (double)1000));
+						box.CurrentRect.p0 = new PointF((float)(item.P0.x * 1000), (float)(item.P0.y * 1000));
+						box.CurrentRect.p1 = new PointF((float)(item.P1.x * 1000), (float)(item.P1.y * 1000));
+						box.CurrentRect.p2 = new PointF((float)(item.P2.x * 1000), (float)(item.P2.y * 1000));
+						box.CurrentRect.p3 = new PointF((float)(item.P3.x * 1000), (float)(item.P3.y * 1000));
 						box.ItemFacing = item.Item.FacingData;
 						// Flip runs before GeneratePath so the drawn path uses the flipped
 						// coordinates.
@@ -132,7 +131,7 @@ namespace PickMasterPP.GraphicDraw {
 						// The layout stores rotation in radians with the opposite sign.
 						// ApplyPatternLayoutChanges negates it again when writing back.
 						box.RotAngle = -(float)Helper.ConvertFromRadToAngle(item.Rot);
-						box.PosZ = (float)(item.P0.z * (double)1000);
+						box.PosZ = (float)(item.P0.z * 1000);
 						break;
 					case eItemType.Container:
 						ContainerPattern pattern = PPProject.Project.Patterns[item.ContainerPatternId];
@@ -147,22 +146,22 @@ namespace PickMasterPP.GraphicDraw {
 						cbox.Accepted = item.Accepted;
 						cbox.PatternBase = new SizeF((float)CurrentLayout.PatternBase.x, (float)CurrentLayout.PatternBase.y);
 						cbox.ItemMargin = new SizeF((float)item.Item.ItemMargin.x, (float)item.Item.ItemMargin.y);
-						cbox.CurrentRect.p0 = new PointF((float)(item.P0.x * (double)1000), (float)(item.P0.y * (double)1000));
-						cbox.CurrentRect.p1 = new PointF((float)(item.P1.x * (double)1000), (float)(item.P1.y * (double)1000));
-						cbox.CurrentRect.p2 = new PointF((float)(item.P2.x * (double)1000), (float)(item.P2.y * (double)1000));
-						cbox.CurrentRect.p3 = new PointF((float)(item.P3.x * (double)1000), (float)(item.P3.y * (double)1000));
+						cbox.CurrentRect.p0 = new PointF((float)(item.P0.x * 1000), (float)(item.P0.y * 1000));
+						cbox.CurrentRect.p1 = new PointF((float)(item.P1.x * 1000), (float)(item.P1.y * 1000));
+						cbox.CurrentRect.p2 = new PointF((float)(item.P2.x * 1000), (float)(item.P2.y * 1000));
+						cbox.CurrentRect.p3 = new PointF((float)(item.P3.x * 1000), (float)(item.P3.y * 1000));
 						cbox.ItemFacing = item.Item.FacingData;
 						cbox.Flip();
 						cbox.GeneratePath();
 						m_allShapes.Add(cbox);
 						cbox.RotAngle = -(float)Helper.ConvertFromRadToAngle(item.Rot);
-						cbox.PosZ = (float)(item.P0.z * (double)1000);
+						cbox.PosZ = (float)(item.P0.z * 1000);
 						break;
 					case eItemType.Cylinder:
 						// The cylinder gets the item's Size.x in millimetres as its radius
 						// argument. Its rotation is passed as the negated raw value, and RotAngle
 						// is set separately in degrees below.
-						Cylinder cylinder = new Cylinder(item.Item, (float)(item.P0.x * (double)1000), (float)(item.P0.y * (double)1000), (float)(item.Item.Size.x * (double)1000), (float)-item.Rot, item.Order);
+						Cylinder cylinder = new Cylinder(item.Item, (float)(item.P0.x * 1000), (float)(item.P0.y * 1000), (float)(item.Item.Size.x * 1000), (float)-item.Rot, item.Order);
 						cylinder.ItemType = item.Item.ItemType;
 						cylinder.Accepted = item.Accepted;
 						cylinder.PatternBase = new SizeF((float)CurrentLayout.PatternBase.x, (float)CurrentLayout.PatternBase.y);
@@ -171,7 +170,7 @@ namespace PickMasterPP.GraphicDraw {
 						cylinder.GeneratePath();
 						m_allShapes.Add(cylinder);
 						cylinder.RotAngle = -(float)Helper.ConvertFromRadToAngle(item.Rot);
-						cylinder.PosZ = (float)(item.P0.z * (double)1000);
+						cylinder.PosZ = (float)(item.P0.z * 1000);
 						break;
 					default:
 						break;
@@ -192,8 +191,7 @@ namespace PickMasterPP.GraphicDraw {
 		double CalRatio(int width, int height) {
 			double rw = (m_currentLayout.PatternBase.x * 1000) / (width - 6);
 			double rh = (m_currentLayout.PatternBase.y * 1000) / (height - 6);
-			double ratio = Math.Max(rw, rh);
-			return ratio;
+			return Math.Max(rw, rh);
 		}
 
 
@@ -320,9 +318,9 @@ namespace PickMasterPP.GraphicDraw {
 				// Movements within 3 px of the press point do not change the rubber-band
 				// selection, so a plain click keeps the selection made on mouse down.
 				if (Math.Abs(e.X - m_mouseDownPoint.X) > 3 || Math.Abs(e.Y - m_mouseDownPoint.Y) > 3) {
-					tempMinPoint.X = (float)Math.Min(scopeCurrentPoint.X, ScopeMousePoint.X);
-					tempMinPoint.Y = (float)Math.Min(scopeCurrentPoint.Y, ScopeMousePoint.Y);
-					ScopeRect = new RectangleF(tempMinPoint, new SizeF((float)Math.Abs(scopeCurrentPoint.X - ScopeMousePoint.X), (float)Math.Abs(scopeCurrentPoint.Y - ScopeMousePoint.Y)));
+					tempMinPoint.X = Math.Min(scopeCurrentPoint.X, ScopeMousePoint.X);
+					tempMinPoint.Y = Math.Min(scopeCurrentPoint.Y, ScopeMousePoint.Y);
+					ScopeRect = new RectangleF(tempMinPoint, new SizeF(Math.Abs(scopeCurrentPoint.X - ScopeMousePoint.X), Math.Abs(scopeCurrentPoint.Y - ScopeMousePoint.Y)));
 					// Rubber-band selection replaces the selection: shapes outside the rectangle
 					// are deselected.
 					for (int i = 0; i < m_allShapes.Count; i++) {
@@ -751,10 +749,10 @@ namespace PickMasterPP.GraphicDraw {
 
 			BaseShape newShape = null;
 			float xsize, ysize, coreXsize, coreYsize;
-			xsize = (float)(item.Size.x * (double)1000);
-			ysize = (float)(item.Size.y * (double)1000);
-			coreXsize = (float)(item.CoreSize.x * (double)1000);
-			coreYsize = (float)(item.CoreSize.y * (double)1000);
+			xsize = (float)(item.Size.x * 1000);
+			ysize = (float)(item.Size.y * 1000);
+			coreXsize = (float)(item.CoreSize.x * 1000);
+			coreYsize = (float)(item.CoreSize.y * 1000);
 			if (item.ItemType == eItemType.Box) {
 				float offsetX = m_AccMoveOffsetX;
 				float offsetY = m_AccMoveOffsetY;
@@ -1070,7 +1068,6 @@ namespace PickMasterPP.GraphicDraw {
 			action.ActionName = "Align";
 			action.BeforeActionShapes = this.CloneShapes();
 
-			PointF CenterOfShapes = CenterOfSelectShapes(m_allShapes);
 			for (int i = 0; i < targetBPS.Count; i++) {
 				float xoffset = 0.0f, yoffset = 0.0f;
 				switch (alignType) {
@@ -2065,10 +2062,10 @@ namespace PickMasterPP.GraphicDraw {
 					// radians.
 					newItemA.Rot = -Helper.ConvertFromAngleToRad(m_allShapes[i].RotAngle);
 					
-					newItemA.P0 = new Vector3(p0.X / (double)1000, p0.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
-					newItemA.P1 = new Vector3(p1.X / (double)1000, p1.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
-					newItemA.P2 = new Vector3(p2.X / (double)1000, p2.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
-				    newItemA.P3 = new Vector3(p3.X / (double)1000, p3.Y / (double)1000, m_allShapes[i].PosZ / (double)1000);
+					newItemA.P0 = new Vector3(p0.X / 1000.0, p0.Y / 1000.0, m_allShapes[i].PosZ / 1000.0);
+					newItemA.P1 = new Vector3(p1.X / 1000.0, p1.Y / 1000.0, m_allShapes[i].PosZ / 1000.0);
+					newItemA.P2 = new Vector3(p2.X / 1000.0, p2.Y / 1000.0, m_allShapes[i].PosZ / 1000.0);
+				    newItemA.P3 = new Vector3(p3.X / 1000.0, p3.Y / 1000.0, m_allShapes[i].PosZ / 1000.0);
 					// P1 to P3 are written above and then recomputed from P0.
 					newItemA.UpdatePointsByP0();
 				} else if (m_allShapes[i] is IHasCirc) {
@@ -2078,7 +2075,7 @@ namespace PickMasterPP.GraphicDraw {
 
 					newItemA.Rot = -Helper.ConvertFromAngleToRad(m_allShapes[i].RotAngle);
 					// Circles store only their centre in P0.
-					newItemA.P0 = new Vector3(point.X/(double)1000, point.Y/(double)1000, m_allShapes[i].PosZ/(double)1000);
+					newItemA.P0 = new Vector3(point.X/1000.0, point.Y/1000.0, m_allShapes[i].PosZ/1000.0);
 				}
 				m_currentLayout.ItemAreas.Add(newItemA);
 			}

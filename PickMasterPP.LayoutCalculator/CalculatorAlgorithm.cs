@@ -71,18 +71,14 @@ namespace PickMasterPP.LayoutCalculator
                     if (blockArea.alignment == BoxAlignment.X)
                     {
                         Vector2 origin = new Vector2(i * x + xStart, j * y + yStart);
-                        BoxAlignment boxAlignment = BoxAlignment.X;
                         // The unrotated size is passed in both branches; CalculateFourPoint
                         // receives the alignment and is left to apply the rotation.
-                        Vector3 itemSize = new Vector3(ItemSize.u, ItemSize.v, 0f);
-                        itemArea.CalculateFourPoint(origin, itemSize, boxAlignment);
+                        itemArea.CalculateFourPoint(origin, new Vector3(ItemSize.u, ItemSize.v, 0f), BoxAlignment.X);
                     }
                     else if (blockArea.alignment == BoxAlignment.Y)
                     {
                         Vector2 origin = new Vector2(i * y + xStart, j * x + yStart);
-                        BoxAlignment boxAlignment = BoxAlignment.Y;
-                        Vector3 itemSize = new Vector3(ItemSize.u, ItemSize.v, 0f);
-                        itemArea.CalculateFourPoint(origin, itemSize, boxAlignment);
+                        itemArea.CalculateFourPoint(origin, new Vector3(ItemSize.u, ItemSize.v, 0f), BoxAlignment.Y);
                     }
 
                     Layout.Add(itemArea);

@@ -107,7 +107,7 @@ namespace PickMasterSimulation.Modeling
             SmartComponent scTool, Matrix4 objectTestPosition, SmartComponent scItemToPlace,
             SmartComponent[] waArray, PMWorkAreaBase.WorkAreaType waType)
         {
-            var closestWA = (SmartComponent)null;
+            SmartComponent closestWA = null;
             double closestWADist = -1;
 
             foreach (var curWA in waArray)
@@ -797,15 +797,13 @@ namespace PickMasterSimulation.Modeling
                 var valveDist = -1.0;
                 foreach (var c in PMPattern.GetPositions(valveList[0]))
                 {
-                    var curC = c;
-                    var valvePos = new Matrix4(curC.Location, curC.Orientation);
+                    var valvePos = new Matrix4(c.Location, c.Orientation);
                     var tPosVal = valveList[0].Transform.GlobalMatrix;
                     itemToPlacePos = scObjectToPlaceIn.Transform.GlobalMatrix;
                     itemToPlacePos = itemToPlacePos.Inverse();
                     itemToPlacePos = itemToPlacePos.Multiply(tPosVal);
                     var valvePos2 = itemToPlacePos.Multiply(valvePos);
-                    Vector3 finalValvePos;
-                    finalValvePos = new Vector3();
+                    Vector3 finalValvePos = new Vector3();
                     var currValveDist = -1.0;
                     if (GetTypeName(scObjectToPlaceIn) == "PMItem")
                     {
@@ -942,9 +940,7 @@ namespace PickMasterSimulation.Modeling
                 }
                 else
                 {
-                    var valveDist = -1.0;
-                    FindClosestPatternPosition(itemToPlace, scCurItem, limit, false, out valveDist);
-                    curDist = valveDist;
+                    FindClosestPatternPosition(itemToPlace, scCurItem, limit, false, out curDist);
                 }
                 // Negative distances mean no fit and are skipped; the item must also be under the
                 // limit.
@@ -1042,7 +1038,7 @@ namespace PickMasterSimulation.Modeling
                     }
                 }
             }
-            var scClosestItemContainer = (SmartComponent)null;
+            SmartComponent scClosestItemContainer = null;
             // When the nearest candidate is a container, the result becomes the closest item
             // inside it, or null if none is within the limit; the container itself is never
             // returned.
@@ -1142,14 +1138,11 @@ namespace PickMasterSimulation.Modeling
                     var valvePosInWorld = itemTestPosition.Translation;
                     var valveInWorld = scCurItem.Transform.GlobalMatrix.Translation;
                     var vec = valvePosInWorld - valveInWorld;
-                    var vecLength = vec.Length();
-                    curDist = vecLength;
+                    curDist = vec.Length();
                 }
                 else
                 {
-                    var valveDist = -1.0;
-                    FindClosestPatternPosition(itemToPlace, scCurItem, limit, false, out valveDist);
-                    curDist = valveDist;
+                    FindClosestPatternPosition(itemToPlace, scCurItem, limit, false, out curDist);
                 }
                 if (curDist >= 0 && (dClosestItemDistance < 0 || curDist < dClosestItemDistance))
                 {

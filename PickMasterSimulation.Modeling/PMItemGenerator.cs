@@ -29,9 +29,7 @@ namespace PickMasterSimulation.Modeling
 		public override void OnIOSignalValueChanged(SmartComponent scConfiguration, IOSignal changedSignal)
 		{
 			// Filter deactivation.
-			int intValue;
-			intValue = Convert.ToInt32(changedSignal.Value);
-			if (intValue <= 0)
+			if (Convert.ToInt32(changedSignal.Value) <= 0)
 			{
 				return;
 			}
@@ -577,10 +575,9 @@ namespace PickMasterSimulation.Modeling
 			// The count is captured before the loop; each rejected draw removes the first pending
 			// product, and accepted draws leave theirs for HandleNewItem.
 			var count = GetProductInfoList(component).Count;
-			Random rnd = random;
 			for(var i = 0; i < count; i++)
 			{
-				if (rnd.Next(100) < stability)
+				if (random.Next(100) < stability)
 				{
 					component.IOSignals[GenerateItems].Value = 1;
 				}

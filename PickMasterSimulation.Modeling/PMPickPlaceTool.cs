@@ -285,7 +285,7 @@ namespace PickMasterSimulation.Modeling
             // spin when it is gripped.
             item.Item.Transform.Matrix = new Matrix4(
                 (attachMatrix * item.OffsetPosition.Inverse()).Translation,
-                ((scTool.Transform.GlobalMatrix).Inverse() * itemGlobalMatrix).EulerZYX);
+                (scTool.Transform.GlobalMatrix.Inverse() * itemGlobalMatrix).EulerZYX);
         }
 
         private void TryRelease(SmartComponent scTool)
@@ -324,7 +324,7 @@ namespace PickMasterSimulation.Modeling
                     // On a conveyor the item joins the motion container so it moves with the belt,
                     // keeping its world pose.
                     ChangeParent(attachment, PMConveyor.GetMotionContainer(item.Item));
-                    (attachment).Transform.GlobalMatrix = savedAttachmentMatrix;
+                    attachment.Transform.GlobalMatrix = savedAttachmentMatrix;
                 }
                 else
                 {
@@ -346,10 +346,10 @@ namespace PickMasterSimulation.Modeling
             {
                 // No place position available; place item at tool's location
                 // Convert hand position and orientation to world position and orientation
-                Matrix4 savedAttachmentMatrix = (attachment).Transform.GlobalMatrix;
+                Matrix4 savedAttachmentMatrix = attachment.Transform.GlobalMatrix;
 
                 ChangeParent(attachment, (IHasGraphicComponents)scTool.Parent);
-                ((GraphicComponent)attachment).Transform.GlobalMatrix = savedAttachmentMatrix;
+                attachment.Transform.GlobalMatrix = savedAttachmentMatrix;
             }
 
             // Every released attachment is flagged Placed, whatever the target and also when it is

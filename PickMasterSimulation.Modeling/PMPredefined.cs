@@ -37,7 +37,7 @@ namespace PickMasterSimulation.Modeling
 			base.OnSimulationStart(scPredefined);
 			scPredefined.StateCache.Add( "SensorTime", -1.0 );
 			if (scPredefined.Properties["PlaneSensor"].Value != null)
-				scPredefined.StateCache.Add("OriginalColor", ((GraphicComponent)(scPredefined.Properties["PlaneSensor"].Value as SmartComponent)).Color);
+				scPredefined.StateCache.Add("OriginalColor", (scPredefined.Properties["PlaneSensor"].Value as SmartComponent).Color);
 		}
 
 		/// <summary>
@@ -49,7 +49,7 @@ namespace PickMasterSimulation.Modeling
 			// flash.
 			base.OnSimulationStop(scPredefined);
 			if (scPredefined.Properties["PlaneSensor"].Value != null)
-				((GraphicComponent)(scPredefined.Properties["PlaneSensor"].Value as SmartComponent)).Color = (Color)scPredefined.StateCache["OriginalColor"];
+				(scPredefined.Properties["PlaneSensor"].Value as SmartComponent).Color = (Color)scPredefined.StateCache["OriginalColor"];
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace PickMasterSimulation.Modeling
 			double sensorTime = (double)scPredefined.StateCache["SensorTime"];
 			if (sensorTime > 0 && (simulationTime - sensorTime) > 100 && scPredefined.Properties["PlaneSensor"].Value != null)
 			{
-				((GraphicComponent)(scPredefined.Properties["PlaneSensor"].Value as SmartComponent)).Color = (Color)scPredefined.StateCache["OriginalColor"];
+				(scPredefined.Properties["PlaneSensor"].Value as SmartComponent).Color = (Color)scPredefined.StateCache["OriginalColor"];
 				scPredefined.StateCache["SensorTime"] = -1.0;
 			}
 		}
@@ -94,10 +94,9 @@ namespace PickMasterSimulation.Modeling
 					if (scPredefined.StateCache.Count == 0)
 						return;
 
-					double timer = Simulator.CurrentTime;
-					scPredefined.StateCache["SensorTime"] = timer;
+					scPredefined.StateCache["SensorTime"] = Simulator.CurrentTime;
 					if (scPredefined.Properties["PlaneSensor"].Value != null)
-						((GraphicComponent)(scPredefined.Properties["PlaneSensor"].Value as SmartComponent)).Color = Color.Green;
+						(scPredefined.Properties["PlaneSensor"].Value as SmartComponent).Color = Color.Green;
 				}
 			}
 		}

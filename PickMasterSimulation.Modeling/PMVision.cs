@@ -47,7 +47,7 @@ namespace PickMasterSimulation.Modeling
 			// OriginalColor is cached only when a PlaneSensor is set, and every later restore
 			// reads it under the same check.
 			if (scVision.Properties["PlaneSensor"].Value != null)
-				scVision.StateCache.Add("OriginalColor", ((GraphicComponent)(scVision.Properties["PlaneSensor"].Value as SmartComponent)).Color);
+				scVision.StateCache.Add("OriginalColor", (scVision.Properties["PlaneSensor"].Value as SmartComponent).Color);
 		}
 
 		/// <summary>
@@ -61,7 +61,7 @@ namespace PickMasterSimulation.Modeling
 			if (scVision.Properties["SpotLight"].Value != null)
 				((Light)(scVision.Properties["SpotLight"].Value)).Color = Color.White;
 			if (scVision.Properties["PlaneSensor"].Value != null)
-				((GraphicComponent)(scVision.Properties["PlaneSensor"].Value as SmartComponent)).Color = (Color)scVision.StateCache["OriginalColor"];
+				(scVision.Properties["PlaneSensor"].Value as SmartComponent).Color = (Color)scVision.StateCache["OriginalColor"];
 		}
 
 		/// <summary>
@@ -85,7 +85,7 @@ namespace PickMasterSimulation.Modeling
 			double sensorTime = (double)scVision.StateCache["SensorTime"];
 			if (sensorTime > 0 && (simulationTime - sensorTime) > 100 && scVision.Properties["PlaneSensor"].Value != null)
 			{
-				((GraphicComponent)(scVision.Properties["PlaneSensor"].Value as SmartComponent)).Color = (Color)scVision.StateCache["OriginalColor"];
+				(scVision.Properties["PlaneSensor"].Value as SmartComponent).Color = (Color)scVision.StateCache["OriginalColor"];
 				scVision.StateCache["SensorTime"] = -1.0;
 			}
 
@@ -156,10 +156,9 @@ namespace PickMasterSimulation.Modeling
 					if (scVision.StateCache.Count == 0)
 						return;
 
-					double timer = Simulator.CurrentTime;
-					scVision.StateCache["SensorTime"] = timer;
+					scVision.StateCache["SensorTime"] = Simulator.CurrentTime;
 					if (scVision.Properties["PlaneSensor"].Value != null)
-						((GraphicComponent)(scVision.Properties["PlaneSensor"].Value as SmartComponent)).Color = Color.Green;
+						(scVision.Properties["PlaneSensor"].Value as SmartComponent).Color = Color.Green;
 				}
 			}
 		}
