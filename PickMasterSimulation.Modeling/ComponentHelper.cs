@@ -483,10 +483,10 @@ namespace PickMasterSimulation.Modeling
                 // Accepted items go at level 0; rejected items go at level 1 and show their
                 // RejectSymbol, also on items nested one level inside.
                 if (PMItemBase.Accepted(curItem))
-                    p.Level = 0;
+                    p.Level = (int)SimPositionLevel.SimPosAccepted;
                 else
                 {
-                    p.Level = 1;
+                    p.Level = (int)SimPositionLevel.SimPosRejected;
                     foreach (var groupRootObject in curItem.GraphicComponents)
                     {
                         if (groupRootObject is GraphicComponentGroup)

@@ -577,7 +577,7 @@ namespace PickMasterSimulation.Modeling
 			var count = GetProductInfoList(component).Count;
 			for(var i = 0; i < count; i++)
 			{
-				if (random.Next(100) < stability)
+				if (random.Next(MaxStabilityNumber) < stability)
 				{
 					component.IOSignals[GenerateItems].Value = 1;
 				}

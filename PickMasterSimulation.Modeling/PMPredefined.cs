@@ -65,7 +65,7 @@ namespace PickMasterSimulation.Modeling
 			// The flash ends on the first step more than 100 time units after PosGenIn rose, and
 			// the timer is then reset so it is restored only once.
 			double sensorTime = (double)scPredefined.StateCache["SensorTime"];
-			if (sensorTime > 0 && (simulationTime - sensorTime) > 100 && scPredefined.Properties["PlaneSensor"].Value != null)
+			if (sensorTime > 0 && (simulationTime - sensorTime) > PlaneSensorBlinkTime && scPredefined.Properties["PlaneSensor"].Value != null)
 			{
 				(scPredefined.Properties["PlaneSensor"].Value as SmartComponent).Color = (Color)scPredefined.StateCache["OriginalColor"];
 				scPredefined.StateCache["SensorTime"] = -1.0;

@@ -76,14 +76,14 @@ namespace PickMasterSimulation.Modeling
 			// Each flash lasts just over 100 time units after its trigger and is then cleared back
 			// to -1.0 so it is restored only once.
 			double spotLightTime = (double)scVision.StateCache["SpotLightTime"];
-			if (spotLightTime > 0 && (simulationTime - spotLightTime) > 100 && scVision.Properties["SpotLight"].Value != null)
+			if (spotLightTime > 0 && (simulationTime - spotLightTime) > SpotLightBlinkTime && scVision.Properties["SpotLight"].Value != null)
 			{
 				((Light)(scVision.Properties["SpotLight"].Value)).Color = Color.White;
 				scVision.StateCache["SpotLightTime"] = -1.0;
 			}
 
 			double sensorTime = (double)scVision.StateCache["SensorTime"];
-			if (sensorTime > 0 && (simulationTime - sensorTime) > 100 && scVision.Properties["PlaneSensor"].Value != null)
+			if (sensorTime > 0 && (simulationTime - sensorTime) > PlaneSensorBlinkTime && scVision.Properties["PlaneSensor"].Value != null)
 			{
 				(scVision.Properties["PlaneSensor"].Value as SmartComponent).Color = (Color)scVision.StateCache["OriginalColor"];
 				scVision.StateCache["SensorTime"] = -1.0;
